@@ -43,8 +43,8 @@ internal class AddinRegistrar {
     /// </summary>
     private static void WriteRegistryValue(string rootPath, string localPath, int size) {
         try {
-            Microsoft.Win32.Registry.SetValue(rootPath + @"\AllVersionsLoaded", localPath, size);
-            Microsoft.Win32.Registry.SetValue(rootPath + @"\SupportedVersionsLoaded", localPath, size);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\AllVersionsLoaded", localPath, size);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\SupportedVersionsLoaded", localPath, size);
         } catch (Exception) {
         }
     }
@@ -58,7 +58,7 @@ internal class AddinRegistrar {
         var max = 0;
         for (int i = 0; i < revitRegistryHives.Length; i++) {
             var mk = revitRegistryHives[i];
-            var s = Convert.ToString(Microsoft.Win32.Registry.GetValue(registryKey, mk, "Unknown"));
+            var s = Convert.ToString(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + mk, registryKey, "Unknown"));
             var string_WorkingValue = s;
             if (string_WorkingValue == null) continue;
             {

@@ -10,13 +10,16 @@ using Newtonsoft.Json;
 //
 static class RemoteListLoader
 {
+    // The server the lists are fetched from; a run on another machine points it there.
+    internal static string ServerAddress = @"https://developapi.garvalio.com";
+
     // 获取 activity 列表
     static async public Task<List<string>> FetchDefaultAsync()
     {
         var httpClient = new HttpClient();
         // ConfigureAwait(false) lets the rest run off the caller's context, so a caller blocking
         // on the task from the UI thread does not deadlock.
-        var response = await httpClient.GetAsync(@"https://developapi.garvalio.com/mycloud/public/getActivities/zenrono").ConfigureAwait(false);
+        var response = await httpClient.GetAsync(ServerAddress + @"/mycloud/public/getActivities/zenrono").ConfigureAwait(false);
 
         // Throws HttpRequestException on any non-success status, before the body is read.
         response.EnsureSuccessStatusCode();
@@ -34,7 +37,7 @@ static class RemoteListLoader
 
         // A null area is formatted as an empty string, so the request still carries "area=" with
         // no value.
-        var url = string.Format(@"https://developapi.garvalio.com/mycloud/public/getAppFuncs/zenrono?area={0}", area);
+        var url = string.Format(ServerAddress + @"/mycloud/public/getAppFuncs/zenrono?area={0}", area);
         var response = await httpClient.GetAsync(url).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
 

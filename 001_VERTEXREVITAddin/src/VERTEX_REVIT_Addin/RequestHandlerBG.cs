@@ -102,7 +102,7 @@ namespace VERTEX_REVIT_Addin
                 // propagates after the export.
                 _form.Close();
                 string exportMessage = "";
-                BatchGenerate.ExportWallTypes(uiapp, ref exportMessage);
+                UpdateSymbolFromDB.ReportMatchingWallTypes(uiapp, ref exportMessage);
             }
         }
         #endregion

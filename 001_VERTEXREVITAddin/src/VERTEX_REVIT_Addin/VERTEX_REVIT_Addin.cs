@@ -257,12 +257,12 @@ namespace VERTEX_REVIT_Addin
 			#endregion
 
 			#region 按钮A：搜索按钮
-			PushButtonData pushButtonData = new PushButtonData("private.appOpenConfiguration", "Configure PrivateDataSource", System.Reflection.Assembly.GetExecutingAssembly().Location, "VERTEX_REVIT_Addin.appOpenConfiguration");
+			PushButtonData pushButtonData = new PushButtonData("private.appOpenConfiguration", "Configure PrivateDataSource", System.Reflection.Assembly.GetExecutingAssembly().Location, "VERTEX_REVIT_Addin.UpdateSymbolFromDB");
 
 
 			// 图标
-			IntPtr hBitmap = wellaRo.Properties.Resources.tc.GetHbitmap();
-			IntPtr hBitmap1 = wellaRo.Properties.Resources.tb.GetHbitmap();
+			IntPtr hBitmap = wellaRo.Properties.Resources.AddinIcon32.GetHbitmap();
+			IntPtr hBitmap1 = wellaRo.Properties.Resources.AddinIcon16.GetHbitmap();
 			pushButtonData.LargeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 			pushButtonData.Image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap1, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 

@@ -76,7 +76,7 @@ internal class MessageBoxes : IDisposable
 
 /// <summary>
 /// A web server on this machine that answers each request with what the callback gives for its
-/// path and query.
+/// path and query, or 404 when it gives null.
 /// </summary>
 internal class Listener : IDisposable
 {
@@ -100,7 +100,9 @@ internal class Listener : IDisposable
                     string request = context.Request.Url.PathAndQuery;
                     lock (Requests)
                         Requests.Add(request);
-                    byte[] body = Encoding.UTF8.GetBytes(answer(request) ?? "");
+                    string text = answer(request);
+                    context.Response.StatusCode = text == null ? 404 : 200;
+                    byte[] body = Encoding.UTF8.GetBytes(text ?? "");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -114,28 +116,61 @@ internal class Listener : IDisposable
     public void Dispose() { listener.Close(); }
 }
 
+/// <summary>
+/// Mono's WinForms wants one thread with a message loop, so every test that shows a form runs it
+/// on this one thread.
+/// </summary>
 internal static class Forms
 {
-    /// <summary>
-    /// Runs the message loop on a thread of its own until the form that make gives is closed.
-    /// </summary>
-    internal static void RunUntilClosed(Func<Form> make, int timeoutSeconds = 60)
+    private static readonly Control ui = start();
+
+    private static Control start()
+    {
+        Control control = null;
+        ManualResetEvent ready = new ManualResetEvent(false);
+        Thread thread = new Thread(() =>
+        {
+            control = new Control();
+            control.CreateControl();
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.WaitOne();
+        return control;
+    }
+
+    internal static void OnUiThread(Action action)
     {
         Exception failure = null;
-        Thread thread = new Thread(() =>
+        ui.Invoke((Action)(() =>
         {
             try
             {
-                Application.Run(make());
+                action();
             }
             catch (Exception ex)
             {
                 failure = ex;
             }
+        }));
+        if (failure != null)
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    /// <summary>
+    /// Shows the form that make gives and waits until it is closed.
+    /// </summary>
+    internal static void RunUntilClosed(Func<Form> make, int timeoutSeconds = 60)
+    {
+        ManualResetEvent closed = new ManualResetEvent(false);
+        OnUiThread(() =>
+        {
+            Form form = make();
+            form.FormClosed += (sender, e) => closed.Set();
+            form.Show();
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(timeoutSeconds * 1000), "the form did not close");
-        Assert.Null(failure);
+        Assert.True(closed.WaitOne(timeoutSeconds * 1000), "the form did not close");
     }
 }

@@ -21,11 +21,13 @@ public class FamilyBuildingTests
     }
 
     [Fact]
-    public void ReversedExtrusionCoversTheSameSpan()
+    public void ReversedPlacedExtrusionCoversTheSameSpan()
     {
         DatabaseIfc db = Read(@"{""data"": [ { ""type"": ""IfcPumpType"", ""id"": 1, ""Name"": ""P"" },
             { ""type"": ""IfcExtrudedAreaSolid"", ""id"": 2, ""Depth"": 3.0, ""ExtrudedDirection"": { ""type"": ""IfcDirection"", ""id"": 3, ""DirectionRatios"": [ 0, 0, -1 ] },
-              ""SweptArea"": { ""type"": ""IfcRectangleProfileDef"", ""id"": 4, ""XDim"": 2.0, ""YDim"": 1.0 } } ] }");
+              ""SweptArea"": { ""type"": ""IfcRectangleProfileDef"", ""id"": 4, ""XDim"": 2.0, ""YDim"": 1.0 },
+              ""Position"": { ""type"": ""IfcAxis2Placement3D"", ""id"": 5, ""Location"": { ""type"": ""IfcCartesianPoint"", ""id"": 6, ""Coordinates"": [ 5, 0, 0 ] },
+                ""RefDirection"": { ""type"": ""IfcDirection"", ""id"": 7, ""DirectionRatios"": [ 0, 1, 0 ] } } } ] }");
         Session session = new Session();
         Document famDoc = session.App.NewFamilyDocument("Generic Model.rft");
         Extrusion extrusion = null;
@@ -34,6 +36,10 @@ public class FamilyBuildingTests
         Assert.NotNull(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(new Point3d(0, 0, -3), Vector3d.ZAxis), 0.001, 0.001));
         Assert.NotNull(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(Point3d.Origin, Vector3d.ZAxis), 0.001, 0.001));
         Assert.Null(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(new Point3d(0, 0, 3), Vector3d.ZAxis), 0.001, 0.001));
+        // Placed at x = 5 and turned a quarter about Z, the 2 by 1 profile spans x 4.5 to 5.5.
+        Assert.NotNull(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(new Point3d(5.5, 0, 0), Vector3d.XAxis), 0.001, 0.001));
+        Assert.NotNull(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(new Point3d(0, 1, 0), Vector3d.YAxis), 0.001, 0.001));
+        Assert.Null(DALSALIO.draviRix.findFace(extrusion, new RhinoPlane(new Point3d(6, 0, 0), Vector3d.XAxis), 0.001, 0.001));
         ReferencePlane basePlane = DALSALIO.draviRix.findReferencePlane(famDoc, "Ext#2_Base");
         Assert.Equal(-3, basePlane.GetPlane().Origin.Z, 6);
         ReferencePlane level = DALSALIO.draviRix.findReferencePlane(famDoc, "Ref. Level");
@@ -66,6 +72,36 @@ public class FamilyBuildingTests
         foreach (string name in new[] { "Pump Body_Left", "Pump Body_Right", "Pump Body_Bottom" })
             Assert.NotNull(DALSALIO.draviRix.findReferencePlane(famDoc, name));
         Assert.Equal(400 / 304.8, DALSALIO.draviRix.findReferencePlane(famDoc, "Pump Body_Right").GetPlane().Origin.X - DALSALIO.draviRix.findReferencePlane(famDoc, "Pump Body_Left").GetPlane().Origin.X, 6);
+    }
+
+    [Fact]
+    public void RaisedCircleGetsElevationAndDiameterLabels()
+    {
+        DatabaseIfc db = Read(@"{""data"": [ { ""type"": ""IfcPumpType"", ""id"": 1, ""Name"": ""P"", ""HasPropertySets"": [ { ""type"": ""IfcPropertySet"", ""id"": 2, ""Name"": ""S"", ""HasProperties"": [
+                { ""type"": ""IfcPropertySingleValue"", ""id"": 3, ""Name"": ""Elevation"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } },
+                { ""type"": ""IfcPropertySingleValue"", ""id"": 4, ""Name"": ""Diameter"", ""EFcode"": ""D"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } } ] } ],
+              ""RepresentationMaps"": [ { ""type"": ""IfcRepresentationMap"", ""id"": 5, ""MappedRepresentation"": { ""type"": ""IfcShapeRepresentation"", ""id"": 6, ""Items"": [
+                { ""type"": ""IfcExtrudedAreaSolid"", ""id"": 7, ""Depth"": 2.0, ""ExtrudedDirection"": { ""type"": ""IfcDirection"", ""id"": 8, ""DirectionRatios"": [ 0, 0, 1 ] },
+                  ""SweptArea"": { ""type"": ""IfcCircleProfileDef"", ""id"": 9, ""Radius"": 0.5, ""DiameterEFcode"": ""D"" },
+                  ""Position"": { ""type"": ""IfcAxis2Placement3D"", ""id"": 10, ""Location"": { ""type"": ""IfcCartesianPoint"", ""id"": 11, ""Coordinates"": [ 0, 0, 1 ] } } } ] } } ] },
+            { ""type"": ""IfcRelAssociatesConstraint"", ""id"": 12, ""RelatedObjects"": [ { ""href"": 1 } ], ""RelatingConstraint"": { ""type"": ""IfcMetric"", ""id"": 13, ""Name"": ""Z"", ""ReferencePath"":
+              { ""type"": ""IfcReference"", ""id"": 14, ""AttributeIdentifier"": ""RepresentationMaps"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 15, ""AttributeIdentifier"": ""MappedRepresentation"",
+              ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 16, ""AttributeIdentifier"": ""Items"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 17, ""AttributeIdentifier"": ""Position"",
+              ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 18, ""AttributeIdentifier"": ""Location"", ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 19, ""AttributeIdentifier"": ""Coordinates"", ""ListPositions"": [ 3 ] } } } } } } } },
+            { ""type"": ""IfcResourceConstraintRelationship"", ""id"": 20, ""RelatingConstraint"": { ""href"": 13 }, ""RelatedResourceObjects"": [ { ""href"": 3 } ] } ] }");
+        IfcTypeProduct pump = (IfcTypeProduct)db[1];
+        Session session = new Session();
+        Document famDoc = session.App.NewFamilyDocument("Generic Model.rft");
+        List<string> linked = new List<string>();
+        Session.InTransaction(famDoc, () =>
+        {
+            pump.initFamilyDoc(famDoc);
+            pump.generateTypeParameters(famDoc, "P", true);
+            pump.RepresentationMaps.Single().setFamily(pump, Transform.Identity, new BaseClassIfc.RevitGenerateFamilyOptions(famDoc, IfcRepresentation.RevitFamilyType.Instance, "") { mLinkedParameters = linked });
+        });
+
+        Assert.Equal(new[] { "Elevation" }, linked);
+        Assert.Equal(new[] { "Diameter", "Elevation" }, session.All<Dimension>(famDoc).Where(x => x.FamilyLabel != null).Select(x => x.FamilyLabel.Definition.Name).OrderBy(x => x));
     }
 
     [Fact]

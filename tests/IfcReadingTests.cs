@@ -26,7 +26,7 @@ public class IfcReadingTests
             {
                 IfcRectangleProfileDef rectangle = (IfcRectangleProfileDef)solid.SweptArea;
                 IfcConstraint depth = (IfcConstraint)typeof(IfcExtrudedAreaSolid).GetField("mConstraintDepth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(solid);
-                line += " solid[" + rectangle.XDim + "x" + rectangle.YDim + "x" + solid.Depth + " X=" + rectangle.mConstraintXDim?.Name + " Y=" + rectangle.mConstraintYDim?.Name + " Depth=" + depth?.Name
+                line += " solid[" + rectangle.mXDim + "x" + rectangle.mYDim + "x" + solid.Depth + " X=" + rectangle.mConstraintXDim?.Name + " Y=" + rectangle.mConstraintYDim?.Name + " Depth=" + depth?.Name
                     + " by " + string.Join(",", rectangle.mConstraintYDim.mPropertiesForConstraint.SelectMany(x => x.RelatedResourceObjects).OfType<IfcProperty>().Select(x => x.Name)) + "]";
             }
             yield return line;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
@@ -39,7 +38,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator -(XYZ a, XYZ b) { return new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static XYZ operator -(XYZ a) { return new XYZ(-a.X, -a.Y, -a.Z); }
         public static XYZ operator *(XYZ a, double s) { return new XYZ(a.X * s, a.Y * s, a.Z * s); }
-        public static XYZ operator *(double s, XYZ a) { return a * s; }
         public static XYZ operator /(XYZ a, double s) { return new XYZ(a.X / s, a.Y / s, a.Z / s); }
 
         public double GetLength() { return Math.Sqrt(X * X + Y * Y + Z * Z); }
@@ -60,11 +58,6 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(XYZ source) { return (this - source).GetLength(); }
         public bool IsAlmostEqualTo(XYZ source) { return IsAlmostEqualTo(source, 1e-9); }
         public bool IsAlmostEqualTo(XYZ source, double tolerance) { return DistanceTo(source) <= tolerance; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:0.000000000}, {1:0.000000000}, {2:0.000000000})", X, Y, Z);
-        }
     }
 
     public class UV
@@ -122,10 +115,8 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Reference> items = new List<Reference>();
         public int Size { get { return items.Count; } }
-        public bool IsEmpty { get { return items.Count == 0; } }
         public void Append(Reference reference) { items.Add(reference); }
         public void Insert(Reference item, int index) { items.Insert(index, item); }
-        public Reference get_Item(int index) { return items[index]; }
         [IndexerName("ItemAt")]
         public Reference this[int index] { get { return items[index]; } }
         public IEnumerator<Reference> GetEnumerator() { return items.ToList().GetEnumerator(); }
@@ -169,7 +160,6 @@ namespace Autodesk.Revit.DB
         }
 
         public XYZ Direction { get { return (end - start).Normalize(); } }
-        public XYZ Origin { get { return start; } }
         public override double Length { get { return start.DistanceTo(end); } }
 
         public override XYZ GetEndPoint(int index)
@@ -195,7 +185,6 @@ namespace Autodesk.Revit.DB
             Radius = radius;
             XDirection = xDirection;
             YDirection = yDirection;
-            Normal = xDirection.CrossProduct(yDirection).Normalize();
             this.startAngle = startAngle;
             this.endAngle = endAngle;
         }
@@ -231,7 +220,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ Center { get; }
         public double Radius { get; }
-        public XYZ Normal { get; }
         public XYZ XDirection { get; }
         public XYZ YDirection { get; }
         public override double Length { get { return Radius * (endAngle - startAngle); } }
@@ -251,7 +239,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurveArray : IEnumerable<Curve>
+    public class CurveArray
     {
         readonly List<Curve> items = new List<Curve>();
         public int Size { get { return items.Count; } }
@@ -261,16 +249,13 @@ namespace Autodesk.Revit.DB
         [IndexerName("ItemAt")]
         public Curve this[int index] { get { return items[index]; } }
         public IEnumerator<Curve> GetEnumerator() { return items.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class CurveArrArray : IEnumerable<CurveArray>
     {
         readonly List<CurveArray> items = new List<CurveArray>();
-        public int Size { get { return items.Count; } }
         public bool IsEmpty { get { return items.Count == 0; } }
         public void Append(CurveArray curveArray) { items.Add(curveArray); }
-        public CurveArray get_Item(int index) { return items[index]; }
         [IndexerName("ItemAt")]
         public CurveArray this[int index] { get { return items[index]; } }
         public IEnumerator<CurveArray> GetEnumerator() { return items.ToList().GetEnumerator(); }
@@ -296,12 +281,11 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+    public class GeometryElement : GeometryObject
     {
         readonly List<GeometryObject> items;
         internal GeometryElement(IEnumerable<GeometryObject> items) { this.items = items.ToList(); }
         public IEnumerator<GeometryObject> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Solid : GeometryObject
@@ -310,17 +294,11 @@ namespace Autodesk.Revit.DB
         public FaceArray Faces { get; }
     }
 
-    public class FaceArray : IEnumerable<Face>
+    public class FaceArray
     {
         readonly List<Face> items;
         internal FaceArray(IEnumerable<Face> faces) { items = faces.ToList(); }
-        public int Size { get { return items.Count; } }
-        public bool IsEmpty { get { return items.Count == 0; } }
-        public Face get_Item(int index) { return items[index]; }
-        [IndexerName("ItemAt")]
-        public Face this[int index] { get { return items[index]; } }
         public IEnumerator<Face> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public abstract class Face : GeometryObject

@@ -13,14 +13,14 @@ namespace Autodesk.Revit.DB
 
     public enum ParameterType
     {
-        Invalid = 0, Text = 1, Integer = 2, Number = 3, Length = 4, Area = 5, Volume = 6, Angle = 7, URL = 8,
-        Material = 9, YesNo = 10, FamilyType = 11, MultilineText = 12, Currency = 13,
+        Invalid = 0, Text = 1, Integer = 2, Number = 3, Length = 4, URL = 8,
+        Material = 9, YesNo = 10, FamilyType = 11, MultilineText = 12,
     }
 
     public enum BuiltInParameterGroup
     {
-        INVALID = -1, PG_CONSTRAINTS = -5000000, PG_GEOMETRY = -5000001, PG_MATERIALS = -5000002,
-        PG_DATA = -5000003, PG_IDENTITY_DATA = -5000004, PG_TEXT = -5000005, PG_IFC = -5000006,
+        INVALID = -1, PG_CONSTRAINTS = -5000000, PG_GEOMETRY = -5000001,
+        PG_DATA = -5000003,
     }
 
     public enum BuiltInParameter
@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
 
     public enum BuiltInCategory
     {
-        INVALID = -1, OST_Walls = -2000011, OST_Floors = -2000032, OST_Ceilings = -2000038, OST_Roofs = -2000035,
+        OST_Walls = -2000011, OST_Floors = -2000032, OST_Ceilings = -2000038, OST_Roofs = -2000035,
         OST_GenericModel = -2000151, OST_MechanicalEquipment = -2001140, OST_DuctTerminal = -2008013,
         OST_PipeAccessory = -2008055, OST_LightingFixtures = -2001120, OST_PipeFitting = -2008049,
         OST_ProjectInformation = -2003101, OST_Views = -2000279, OST_Materials = -2000700, OST_Lines = -2000051,
@@ -77,8 +77,7 @@ namespace Autodesk.Revit.DB
 
     public class InternalDefinition : Definition
     {
-        internal InternalDefinition(string name, ParameterType type, BuiltInParameter bip) : base(name, type) { BuiltInParameter = bip; }
-        public BuiltInParameter BuiltInParameter { get; }
+        internal InternalDefinition(string name, ParameterType type, BuiltInParameter bip) : base(name, type) { }
     }
 
     public class ExternalDefinition : Definition
@@ -172,8 +171,6 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Parameter> items;
         internal ParameterSet(IEnumerable<Parameter> parameters) { items = parameters.ToList(); }
-        public int Size { get { return items.Count; } }
-        public bool IsEmpty { get { return items.Count == 0; } }
         public IEnumerator<Parameter> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -251,7 +248,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         readonly DefinitionFile file;
         internal readonly List<DefinitionGroup> items = new List<DefinitionGroup>();
@@ -268,9 +265,6 @@ namespace Autodesk.Revit.DB
             file.Write();
             return group;
         }
-
-        public IEnumerator<DefinitionGroup> GetEnumerator() { return items.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class DefinitionGroup
@@ -284,7 +278,7 @@ namespace Autodesk.Revit.DB
         public Definitions Definitions { get; }
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         readonly DefinitionFile file;
         internal readonly List<Definition> items = new List<Definition>();
@@ -302,9 +296,6 @@ namespace Autodesk.Revit.DB
             file.Write();
             return definition;
         }
-
-        public IEnumerator<Definition> GetEnumerator() { return items.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     // Bindings of definitions to categories.
@@ -335,15 +326,12 @@ namespace Autodesk.Revit.DB
         {
             public Definition Key;
             public Binding Binding;
-            public BuiltInParameterGroup Group;
         }
 
         readonly Document doc;
         readonly List<Entry> entries = new List<Entry>();
 
         internal BindingMap(Document document) { doc = document; }
-
-        public int Size { get { return entries.Count; } }
 
         public bool Contains(Definition key) { return Find(key) != null; }
 
@@ -354,7 +342,7 @@ namespace Autodesk.Revit.DB
             doc.CheckModifiable();
             if (Contains(key))
                 return false;
-            var entry = new Entry { Key = key, Binding = item, Group = parameterGroup };
+            var entry = new Entry { Key = key, Binding = item };
             entries.Add(entry);
             doc.Log(() => entries.Remove(entry));
             foreach (Element e in doc.elements.ToList())

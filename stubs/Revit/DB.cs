@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) { return !(a == b); }
     }
 
-    public enum DisplayUnit { IMPERIAL, METRIC }
+    public enum DisplayUnit { IMPERIAL }
 
     public class SaveAsOptions
     {
@@ -67,12 +67,10 @@ namespace Autodesk.Revit.DB
         public BindingMap ParameterBindings { get; }
         public string PathName { get; private set; }
         public string Title { get; private set; }
-        // Stand-in: settable so a host can pick the unit system of a new project.
-        public DisplayUnit DisplayUnitSystem { get; set; }
+        public DisplayUnit DisplayUnitSystem { get; }
         // Stand-in: the worksets a host gives the document (FilteredWorksetCollector lists them).
         public List<Workset> Worksets { get; } = new List<Workset>();
-        // Stand-in: set to make the document workshared; GetWorksharingCentralModelPath returns it.
-        public ModelPath CentralModelPath { get; set; }
+        public ModelPath CentralModelPath { get; }
 
         public ModelPath GetWorksharingCentralModelPath() { return CentralModelPath; }
 
@@ -82,35 +80,7 @@ namespace Autodesk.Revit.DB
             return id != null && byId.TryGetValue(id.IntegerValue, out e) ? e : null;
         }
 
-        public ICollection<ElementId> Delete(ElementId elementId)
-        {
-            CheckModifiable();
-            Element root = GetElement(elementId);
-            if (root == null)
-                throw new ArgumentException("The element does not exist in the document.", nameof(elementId));
-            var doomed = new List<Element>();
-            CollectDependents(root, doomed);
-            foreach (Element e in doomed)
-                Remove(e);
-            return doomed.Select(e => e.Id).ToList();
-        }
-
-        void CollectDependents(Element e, List<Element> list)
-        {
-            if (list.Contains(e))
-                return;
-            list.Add(e);
-            foreach (Element d in elements.Where(x => x.DependsOn(e)).ToList())
-                CollectDependents(d, list);
-        }
-
         public void Regenerate() { CheckModifiable(); }
-
-        public void PostFailure(FailureMessage failure)
-        {
-            CheckModifiable();
-            failures.Add(failure);
-        }
 
         public bool Close(bool saveModified)
         {
@@ -159,16 +129,6 @@ namespace Autodesk.Revit.DB
             ParameterBindings.ApplyAll(e);
         }
 
-        void Remove(Element e)
-        {
-            int index = elements.IndexOf(e);
-            if (index < 0)
-                return;
-            elements.RemoveAt(index);
-            byId.Remove(e.id.IntegerValue);
-            Log(() => { elements.Insert(index, e); byId[e.id.IntegerValue] = e; });
-        }
-
         internal ElementId SharedParameterId(Definition definition)
         {
             ElementId id;
@@ -193,28 +153,23 @@ namespace Autodesk.Revit.DB
     {
         internal Category(Document document, string name, ElementId id, Category parent)
         {
-            Document = document;
             Name = name;
             Id = id;
             Parent = parent;
             SubCategories = new CategoryNameMap();
         }
-        internal Document Document { get; }
         public string Name { get; }
         public ElementId Id { get; }
         public Category Parent { get; }
         public CategoryNameMap SubCategories { get; }
     }
 
-    public class CategoryNameMap : IEnumerable<Category>
+    public class CategoryNameMap
     {
         internal readonly List<Category> items = new List<Category>();
         internal CategoryNameMap() { }
-        public int Size { get { return items.Count; } }
         public bool Contains(string key) { return get_Item(key) != null; }
         public Category get_Item(string key) { return items.FirstOrDefault(c => string.Equals(c.Name, key, StringComparison.OrdinalIgnoreCase)); }
-        public IEnumerator<Category> GetEnumerator() { return items.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Categories : IEnumerable<Category>
@@ -271,8 +226,6 @@ namespace Autodesk.Revit.DB
     public class CategorySet : IEnumerable<Category>
     {
         readonly List<Category> items = new List<Category>();
-        public int Size { get { return items.Count; } }
-        public bool IsEmpty { get { return items.Count == 0; } }
         public bool Insert(Category item)
         {
             if (item == null || Contains(item))
@@ -285,20 +238,8 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class ElementSet : IEnumerable<Element>
+    public class ElementSet
     {
-        readonly List<Element> items = new List<Element>();
-        public int Size { get { return items.Count; } }
-        public bool IsEmpty { get { return items.Count == 0; } }
-        public bool Insert(Element element)
-        {
-            if (element == null || items.Contains(element))
-                return false;
-            items.Add(element);
-            return true;
-        }
-        public IEnumerator<Element> GetEnumerator() { return items.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Element
@@ -341,9 +282,6 @@ namespace Autodesk.Revit.DB
         }
 
         public virtual GeometryElement get_Geometry(Options options) { return null; }
-
-        // Whether deleting other deletes this element too.
-        internal virtual bool DependsOn(Element other) { return false; }
 
         internal Parameter AddBuiltIn(BuiltInParameter bip, bool nameBound, bool readOnly, object value = null)
         {
@@ -403,7 +341,7 @@ namespace Autodesk.Revit.DB
         internal virtual void AfterCopy() { }
     }
 
-    public enum MaterialFunctionAssignment { None = 0, Structure = 1, Substrate = 2, Insulation = 3, Finish1 = 4, Finish2 = 5, Membrane = 100, StructuralDeck = 200 }
+    public enum MaterialFunctionAssignment { Structure = 1 }
 
     public class CompoundStructureLayer
     {
@@ -431,10 +369,8 @@ namespace Autodesk.Revit.DB
             return cs;
         }
 
-        public int LayerCount { get { return layers.Count; } }
         public IList<CompoundStructureLayer> GetLayers() { return layers.Select(l => l.Copy()).ToList(); }
         public void SetLayers(IList<CompoundStructureLayer> layers) { this.layers = layers.Select(l => l.Copy()).ToList(); }
-        public double GetWidth() { return layers.Sum(l => l.Width); }
         internal CompoundStructure Copy() { return CreateSimpleCompoundStructure(layers); }
     }
 
@@ -462,7 +398,7 @@ namespace Autodesk.Revit.DB
         internal override void AfterCopy() { structure = structure == null ? null : structure.Copy(); }
     }
 
-    public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
+    public enum WallKind { Basic = 0 }
 
     public class WallType : HostObjAttributes
     {
@@ -516,24 +452,16 @@ namespace Autodesk.Revit.DB
         }
 
         public override string Name { get { return type == null ? name : type.Name; } set { base.Name = value; } }
-        internal override bool DependsOn(Element other) { return other == type; }
     }
 
     public class Floor : Element
     {
         FloorType type;
 
-        public Floor(Document document, FloorType floorType) : base(document)
-        {
-            type = floorType;
-            category = document.Settings.Categories.get_Item(BuiltInCategory.OST_Floors);
-            AddBuiltIn(BuiltInParameter.IFC_GUID, false, false, "");
-            document.Add(this, true);
-        }
+        internal Floor(Document document) : base(document) { }
 
         public FloorType FloorType
         {
-            get { return type; }
             set
             {
                 if (value == null)
@@ -543,9 +471,6 @@ namespace Autodesk.Revit.DB
                 type = value;
             }
         }
-
-        public override string Name { get { return type == null ? name : type.Name; } set { base.Name = value; } }
-        internal override bool DependsOn(Element other) { return other == type; }
     }
 
     public class Material : Element
@@ -590,15 +515,13 @@ namespace Autodesk.Revit.DB
         public bool IsTemplate { get; }
     }
 
-    public enum WorksetKind { OtherWorkset = 0, UserWorkset = 1, FamilyWorkset = 2, StandardWorkset = 3, ViewWorkset = 4 }
+    public enum WorksetKind { UserWorkset = 1 }
 
     public class WorksetId
     {
         public WorksetId(int id) { IntegerValue = id; }
         public int IntegerValue { get; }
         public override string ToString() { return IntegerValue.ToString(); }
-        public override bool Equals(object obj) { return obj is WorksetId w && w.IntegerValue == IntegerValue; }
-        public override int GetHashCode() { return IntegerValue; }
     }
 
     public class Workset
@@ -617,24 +540,21 @@ namespace Autodesk.Revit.DB
         public string Owner { get; }
     }
 
-    public class FilteredWorksetCollector : IEnumerable<Workset>
+    public class FilteredWorksetCollector
     {
         readonly Document doc;
         public FilteredWorksetCollector(Document document) { doc = document; }
         public IEnumerator<Workset> GetEnumerator() { return doc.Worksets.ToList().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class ModelPath
     {
-        internal ModelPath(string path) { Path = path; }
         internal string Path { get; }
     }
 
     public static class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) { return path.Path; }
-        public static ModelPath ConvertUserVisiblePathToModelPath(string strPath) { return new ModelPath(strPath); }
     }
 
     // Collectors and filters.
@@ -731,18 +651,15 @@ namespace Autodesk.Revit.DB
         List<Element> Matches() { return doc.elements.Where(e => filters.All(f => f.Passes(e))).ToList(); }
 
         public Element FirstElement() { return Matches().FirstOrDefault(); }
-        public IList<Element> ToElements() { return Matches(); }
-        public ICollection<ElementId> ToElementIds() { return Matches().Select(e => e.Id).ToList(); }
-        public int GetElementCount() { return Matches().Count; }
         public IEnumerator<Element> GetEnumerator() { return Matches().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     // Transactions and failures.
 
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, WaitForUserInput, ProceedWithRollBack }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+    public enum FailureSeverity { Warning, Error }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
     public interface IFailuresPreprocessor
     {
@@ -770,8 +687,6 @@ namespace Autodesk.Revit.DB
         }
         internal string Description { get; }
         internal FailureSeverity Severity { get; }
-        public string GetDescriptionText() { return Description; }
-        public FailureSeverity GetSeverity() { return Severity; }
     }
 
     public class FailureMessageAccessor
@@ -800,13 +715,6 @@ namespace Autodesk.Revit.DB
                 throw new ArgumentException("The failure is not a warning.", nameof(failure));
             messages.Remove(failure);
         }
-
-        public void DeleteAllWarnings() { messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning); }
-
-        public FailureSeverity GetSeverity()
-        {
-            return messages.Count == 0 ? FailureSeverity.None : messages.Max(m => m.GetSeverity());
-        }
     }
 
     public class Transaction : IDisposable
@@ -822,7 +730,6 @@ namespace Autodesk.Revit.DB
             this.name = name;
         }
 
-        public TransactionStatus GetStatus() { return status; }
         public FailureHandlingOptions GetFailureHandlingOptions() { return options; }
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { this.options = options ?? new FailureHandlingOptions(); }
 

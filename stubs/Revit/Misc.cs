@@ -16,7 +16,6 @@ namespace Autodesk.Revit.ApplicationServices
         // Stand-in constructor: Revit makes the application itself; a host or test makes one here.
         public Application() { Create = new Creation.Application(); }
 
-        public string VersionNumber { get { return "2024"; } }
         public string SharedParametersFilename { get; set; } = "";
         public Creation.Application Create { get; }
         internal Document ActiveDocument { get; set; }
@@ -65,58 +64,52 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Automatic, Manual, ReadOnly }
-    public enum RegenerationOption { Automatic, Manual }
-    public enum JournalingMode { UsingCommandData, NoCommandData }
+    public enum TransactionMode { Manual }
+    public enum RegenerationOption { Manual }
+    public enum JournalingMode { NoCommandData }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class RegenerationAttribute : Attribute
     {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
+        public RegenerationAttribute(RegenerationOption option) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class JournalingAttribute : Attribute
     {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
+        public JournalingAttribute(JournalingMode mode) { }
     }
 }
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
+    public enum StructuralType { }
 }
 
 namespace Autodesk.Revit.DB.Architecture
 {
-    public class Room : Element
+    public class Room
     {
-        Room(Document document) : base(document) { }
     }
 }
 
 namespace Autodesk.Revit.DB.Analysis
 {
-    public class EnergyAnalysisDetailModel : Element
+    public class EnergyAnalysisDetailModel
     {
-        EnergyAnalysisDetailModel(Document document) : base(document) { }
     }
 }
 
 namespace Autodesk.Revit.DB.Events
 {
-    public class DocumentOpenedEventArgs : EventArgs
+    public class DocumentOpenedEventArgs
     {
-        DocumentOpenedEventArgs() { }
     }
 }
 
@@ -135,7 +128,6 @@ namespace Autodesk.Windows
     public static class ComponentManager
     {
         public static RibbonControl Ribbon { get; } = new RibbonControl();
-        // Stand-in: settable so a host can give its main window's handle.
-        public static IntPtr ApplicationWindow { get; set; }
+        public static IntPtr ApplicationWindow { get; }
     }
 }

@@ -88,7 +88,7 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
+    public enum TaskDialogResult { Ok = 1 }
 
     public class TaskDialog
     {
@@ -105,7 +105,7 @@ namespace Autodesk.Revit.UI
         string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending, Denied }
 
     // Raise queues the handler on the message loop of the thread that created the event.
     public class ExternalEvent : IDisposable
@@ -199,7 +199,6 @@ namespace Autodesk.Revit.UI
         readonly List<RibbonItem> items = new List<RibbonItem>();
         internal RibbonPanel(string name) { Name = name; }
         public string Name { get; }
-        public IList<RibbonItem> GetItems() { return items.ToList(); }
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
@@ -219,50 +218,35 @@ namespace Autodesk.Revit.UI
         internal RibbonItem(RibbonItemData data)
         {
             Name = data.Name;
-            ItemText = data.Text;
-            ToolTip = data.ToolTip;
         }
         public string Name { get; }
-        public string ItemText { get; set; }
-        public string ToolTip { get; set; }
     }
 
     public class PushButton : RibbonItem
     {
         internal PushButton(PushButtonData data) : base(data)
         {
-            AssemblyName = data.AssemblyName;
-            ClassName = data.ClassName;
         }
-        public string AssemblyName { get; }
-        public string ClassName { get; }
     }
 
     public abstract class RibbonItemData
     {
         internal RibbonItemData(string name) { Name = name; }
         public string Name { get; }
-        public string Text { get; set; }
         public string ToolTip { get; set; }
     }
 
     public abstract class ButtonData : RibbonItemData
     {
-        // Kept as object so the class loads without WPF (PresentationCore is absent under Mono).
-        object image, largeImage;
-        internal ButtonData(string name, string text) : base(name) { Text = text; }
-        public System.Windows.Media.ImageSource Image { get { return (System.Windows.Media.ImageSource)image; } set { image = value; } }
-        public System.Windows.Media.ImageSource LargeImage { get { return (System.Windows.Media.ImageSource)largeImage; } set { largeImage = value; } }
+        internal ButtonData(string name, string text) : base(name) { }
+        public System.Windows.Media.ImageSource Image { set { } }
+        public System.Windows.Media.ImageSource LargeImage { set { } }
     }
 
     public class PushButtonData : ButtonData
     {
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
         {
-            AssemblyName = assemblyName;
-            ClassName = className;
         }
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
     }
 }

@@ -48,11 +48,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool IsTiny()
-        {
-            return IsTiny(1e-12);
-        }
-
         public bool IsTiny(double tolerance)
         {
             return Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
@@ -246,11 +241,6 @@ namespace Rhino.Geometry
         public static Plane Unset => new Plane(new Point3d(Vector3d.UnsetValue, Vector3d.UnsetValue, Vector3d.UnsetValue),
             Vector3d.Unset, Vector3d.Unset, Vector3d.Unset);
 
-        public Point3d PointAt(double u, double v)
-        {
-            return Origin + u * XAxis + v * YAxis;
-        }
-
         public Point3d ClosestPoint(Point3d point)
         {
             return point - Vector3d.Multiply(point - Origin, ZAxis) * ZAxis;
@@ -383,13 +373,7 @@ namespace Rhino.Geometry
     {
         public Line(Point3d from, Point3d to)
         {
-            From = from;
-            To = to;
         }
-
-        public Point3d From { get; }
-        public Point3d To { get; }
-        public double Length => From.DistanceTo(To);
     }
 
     /// <summary>

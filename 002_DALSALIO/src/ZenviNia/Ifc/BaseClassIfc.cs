@@ -5,14 +5,10 @@ using Newtonsoft.Json.Linq;
 
 namespace ZenviNia.Ifc
 {
-   public enum ReleaseVersion { IFC2x3, IFC4, IFC4X3 };
+   public enum ReleaseVersion { IFC4 };
    public enum IfcLogicalEnum { FALSE, TRUE, UNKNOWN };
 
-   public interface IBaseClassIfc
-   {
-      int Index { get; }
-      DatabaseIfc Database { get; }
-   }
+   public interface IBaseClassIfc { }
 
    /// <summary>
    /// Root of every entity: its index (the STEP instance number or the JSON id) in its database.
@@ -23,7 +19,6 @@ namespace ZenviNia.Ifc
    {
       internal int mIndex = 0;
       internal DatabaseIfc mDatabase = null;
-      public int Index { get { return mIndex; } }
       public DatabaseIfc Database { get { return mDatabase; } }
 
       protected BaseClassIfc() { }
@@ -150,22 +145,14 @@ namespace ZenviNia.Ifc
       }
 
       /// <summary>
-      /// What a family is generated for: the family document, whether it is face based, and the
-      /// template folder. mLinkedParameters collects the family parameters that geometry is
-      /// labelled with.
+      /// What a family is generated in: the family document. mLinkedParameters collects the family
+      /// parameters that geometry is labelled with.
       /// </summary>
       public class RevitGenerateFamilyOptions
       {
          internal Autodesk.Revit.DB.Document mDocument;
-         internal IfcRepresentation.RevitFamilyType mFamilyType;
-         internal string mTemplateFolder;
          public List<string> mLinkedParameters = new List<string>();
-         public RevitGenerateFamilyOptions(Autodesk.Revit.DB.Document document, IfcRepresentation.RevitFamilyType familyType, string templateFolder)
-         {
-            mDocument = document;
-            mFamilyType = familyType;
-            mTemplateFolder = templateFolder;
-         }
+         public RevitGenerateFamilyOptions(Autodesk.Revit.DB.Document document, IfcRepresentation.RevitFamilyType familyType, string templateFolder) { mDocument = document; }
       }
       /// <summary>
       /// A family document being built, with its open transaction and the file it is saved to.
@@ -175,15 +162,11 @@ namespace ZenviNia.Ifc
          internal RevitGenerateFamilyOptions mOptions;
          internal Autodesk.Revit.DB.Transaction mTransaction;
          internal string mFileName;
-         internal string mTypeName;
-         internal IfcTypeProduct mTypeProduct;
          public RevitFamilyDocument(RevitGenerateFamilyOptions options, Autodesk.Revit.DB.Transaction transaction, string fileName, string typeName, IfcTypeProduct typeProduct)
          {
             mOptions = options;
             mTransaction = transaction;
             mFileName = fileName;
-            mTypeName = typeName;
-            mTypeProduct = typeProduct;
          }
       }
    }

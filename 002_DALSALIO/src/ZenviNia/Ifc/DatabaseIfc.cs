@@ -17,12 +17,11 @@ namespace ZenviNia.Ifc
       private readonly Dictionary<int, BaseClassIfc> mObjects = new Dictionary<int, BaseClassIfc>();
       private FactoryIfc mFactory = null;
 
-      public ReleaseVersion Release { get; private set; } = ReleaseVersion.IFC4;
       /// <summary>
       /// Metres per length unit of the file.
       /// </summary>
       public double ScaleSI { get; set; } = 1;
-      public double Tolerance { get; set; } = 0.0001;
+      public double Tolerance { get; } = 0.0001;
       internal int mLengthDigits = 5;
       public FactoryIfc Factory { get { return mFactory ?? (mFactory = new FactoryIfc(this)); } }
       public BaseClassIfc this[int index] { get { BaseClassIfc result; return mObjects.TryGetValue(index, out result) ? result : null; } }
@@ -30,13 +29,12 @@ namespace ZenviNia.Ifc
 
       public DatabaseIfc() { }
       /// <summary>
-      /// Reads the DATA section of a STEP file. Entity types the model does not hold are skipped.
+      /// Reads the DATA section of an IFC4 STEP file. Entity types the model does not hold are
+      /// skipped.
       /// </summary>
       public DatabaseIfc(string fileName)
       {
          string text = File.ReadAllText(fileName);
-         if (text.Contains("FILE_SCHEMA(('IFC2X3"))
-            Release = ReleaseVersion.IFC2x3;
          int data = text.IndexOf("DATA;");
          int pos = data < 0 ? text.Length : data + 5;
          while (pos < text.Length)
@@ -51,7 +49,7 @@ namespace ZenviNia.Ifc
             BaseClassIfc entity = create(type, int.Parse(statement.Substring(1, equals - 1).Trim()));
             string args = statement.Substring(open + 1, statement.LastIndexOf(')') - open - 1);
             int argPos = 0;
-            entity.parse(args, ref argPos, Release, args.Length);
+            entity.parse(args, ref argPos, ReleaseVersion.IFC4, args.Length);
          }
          postParse();
       }

@@ -39,19 +39,9 @@ namespace ZenviNia.Ifc
    public class IfcMaterialLayerSet : BaseClassIfc, IfcMaterialSelect
    {
       internal List<int> mMaterialLayers = new List<int>();
-      internal string mLayerSetName = "";
       public IEnumerable<IfcMaterialLayer> MaterialLayers { get { return resolve<IfcMaterialLayer>(mMaterialLayers); } }
-      public string LayerSetName { get { return mLayerSetName; } }
-      internal override void parse(string str, ref int pos, ReleaseVersion release, int len)
-      {
-         mMaterialLayers = ParserSTEP.StripListLink(str, ref pos, len);
-         mLayerSetName = ParserSTEP.StripString(str, ref pos, len);
-      }
-      internal override void parseJObject(JObject obj)
-      {
-         mMaterialLayers = jLinks(obj, "MaterialLayers", mMaterialLayers);
-         mLayerSetName = jString(obj, "LayerSetName", mLayerSetName);
-      }
+      internal override void parse(string str, ref int pos, ReleaseVersion release, int len) { mMaterialLayers = ParserSTEP.StripListLink(str, ref pos, len); }
+      internal override void parseJObject(JObject obj) { mMaterialLayers = jLinks(obj, "MaterialLayers", mMaterialLayers); }
 
       public WallType CreateWallType(Document document, string name, IfcWallType wallType, bool updateExisting)
       {

@@ -234,6 +234,7 @@ namespace ZenviNia.Ifc
       internal double[] mCoordinates = new double[3];
       internal IfcConstraint mConstraintCoordinateX = null, mConstraintCoordinateY = null, mConstraintCoordinateZ = null;
       internal string mCoordinateXEFcode = "", mCoordinateYEFcode = "", mCoordinateZEFcode = "";
+      public IEnumerable<double> Coordinates { get { return mCoordinates; } }
       public Point3d Point3d { get { return new Point3d(mCoordinates[0], mCoordinates[1], mCoordinates[2]); } }
       internal Autodesk.Revit.DB.FamilyParameter FamilyParameterX(Autodesk.Revit.DB.Document famDoc, IfcObjectDefinition od, List<string> linkedParameters) { return familyParameter(famDoc, od, "CoordinateX", mCoordinateXEFcode, mConstraintCoordinateX, linkedParameters); }
       internal Autodesk.Revit.DB.FamilyParameter FamilyParameterY(Autodesk.Revit.DB.Document famDoc, IfcObjectDefinition od, List<string> linkedParameters) { return familyParameter(famDoc, od, "CoordinateY", mCoordinateYEFcode, mConstraintCoordinateY, linkedParameters); }

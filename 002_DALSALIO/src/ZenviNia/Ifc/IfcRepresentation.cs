@@ -34,24 +34,17 @@ namespace ZenviNia.Ifc
    public abstract class IfcRepresentation : BaseClassIfc
    {
       public enum RevitFamilyType { Instance, FaceBased };
-      internal string mRepresentationIdentifier = "", mRepresentationType = "";
       internal List<int> mItems = new List<int>();
       internal Autodesk.Revit.DB.CombinableElementArray mFamilyElements = new Autodesk.Revit.DB.CombinableElementArray();
       internal int mFamilyElementCount = 0;
       public IEnumerable<IfcRepresentationItem> Items { get { return resolve<IfcRepresentationItem>(mItems); } }
       internal override void parse(string str, ref int pos, ReleaseVersion release, int len)
       {
-         ParserSTEP.StripLink(str, ref pos, len);
-         mRepresentationIdentifier = ParserSTEP.StripString(str, ref pos, len);
-         mRepresentationType = ParserSTEP.StripString(str, ref pos, len);
+         for (int i = 0; i < 3; i++)
+            ParserSTEP.StripField(str, ref pos, len);
          mItems = ParserSTEP.StripListLink(str, ref pos, len);
       }
-      internal override void parseJObject(JObject obj)
-      {
-         mRepresentationIdentifier = jString(obj, "RepresentationIdentifier", mRepresentationIdentifier);
-         mRepresentationType = jString(obj, "RepresentationType", mRepresentationType);
-         mItems = jLinks(obj, "Items", mItems);
-      }
+      internal override void parseJObject(JObject obj) { mItems = jLinks(obj, "Items", mItems); }
       /// <summary>
       /// Builds each item into the family document as a solid.
       /// </summary>

@@ -9,12 +9,8 @@ namespace ZenviNia.Ifc
 {
    public abstract class IfcRoot : BaseClassIfc
    {
-      internal string mGlobalId = "";
       internal string mName = "";
-      internal string mDescription = "";
-      public string GlobalId { get { return mGlobalId; } }
-      public string Name { get { return mName; } set { mName = value; } }
-      public string Description { get { return mDescription; } }
+      public string Name { get { return mName; } }
 
       /// <summary>
       /// A name that can stand in an IFC label: trimmed, with quotes, backslashes and control
@@ -28,16 +24,14 @@ namespace ZenviNia.Ifc
       }
       internal override void parse(string str, ref int pos, ReleaseVersion release, int len)
       {
-         mGlobalId = ParserSTEP.StripString(str, ref pos, len);
-         ParserSTEP.StripLink(str, ref pos, len);
+         ParserSTEP.StripField(str, ref pos, len);
+         ParserSTEP.StripField(str, ref pos, len);
          mName = ParserSTEP.StripString(str, ref pos, len);
-         mDescription = ParserSTEP.StripString(str, ref pos, len);
+         ParserSTEP.StripField(str, ref pos, len);
       }
       internal override void parseJObject(JObject obj)
       {
-         mGlobalId = jString(obj, "GlobalId", mGlobalId);
          mName = jString(obj, "Name", mName);
-         mDescription = jString(obj, "Description", mDescription);
       }
    }
 
@@ -72,7 +66,7 @@ namespace ZenviNia.Ifc
                   continue;
                object value = property.GetValue(item);
                List<IBaseClassIfc> found = value is IBaseClassIfc ? new List<IBaseClassIfc>() { (IBaseClassIfc)value } :
-                  value is System.Collections.IEnumerable && !(value is string) ? ((System.Collections.IEnumerable)value).OfType<IBaseClassIfc>().ToList() : null;
+                  value is IEnumerable<IBaseClassIfc> ? ((IEnumerable<IBaseClassIfc>)value).ToList() : null;
                if (found == null)
                {
                   next.Add(item);

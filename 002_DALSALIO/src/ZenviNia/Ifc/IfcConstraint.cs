@@ -99,13 +99,13 @@ namespace ZenviNia.Ifc
    /// </summary>
    public class IfcReference : BaseClassIfc, IfcAppliedValueSelect
    {
-      internal string mTypeIdentifier = "", mAttributeIdentifier = "", mInstanceName = "";
+      internal string mAttributeIdentifier = "", mInstanceName = "";
       internal List<int> mListPositions = new List<int>();
       internal int mInnerReference;
       public IfcReference InnerReference { get { return mDatabase[mInnerReference] as IfcReference; } }
       internal override void parse(string str, ref int pos, ReleaseVersion release, int len)
       {
-         mTypeIdentifier = ParserSTEP.StripString(str, ref pos, len);
+         ParserSTEP.StripField(str, ref pos, len);
          mAttributeIdentifier = ParserSTEP.StripString(str, ref pos, len);
          mInstanceName = ParserSTEP.StripString(str, ref pos, len);
          mListPositions = ParserSTEP.SplitList(ParserSTEP.StripField(str, ref pos, len)).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToList();
@@ -113,7 +113,6 @@ namespace ZenviNia.Ifc
       }
       internal override void parseJObject(JObject obj)
       {
-         mTypeIdentifier = jString(obj, "TypeIdentifier", mTypeIdentifier);
          mAttributeIdentifier = jString(obj, "AttributeIdentifier", mAttributeIdentifier);
          mInstanceName = jString(obj, "InstanceName", mInstanceName);
          JArray positions = jValue(obj, "ListPositions") as JArray;

@@ -1,5 +1,5 @@
 // Stand-in for the Revit host process, for starting the add-in on this machine: it opens a project,
-// loads the add-in from its manifest as Revit does, runs one of its commands or dialogs inside a
+// loads the add-in from its manifest as Revit does, runs one of its commands inside a
 // WinForms message loop, then prints what the project holds.
 using System;
 using System.Globalization;
@@ -48,12 +48,14 @@ namespace RevitHost
             catch (Exception ex)
             {
                 Console.WriteLine("OnStartup cannot run here, WPF is missing under Mono: " + ex.Message);
-                // What OnStartup would have set: the config file beside the add-in assembly.
+                // What OnStartup sets before it builds the ribbon: the add-in object, which the
+                // commands reach as App.Instance, and the config file beside the add-in assembly.
+                addin.GetType().GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, addin);
                 string config = Path.Combine(Path.GetDirectoryName(addin.GetType().Assembly.Location), "vertex_config.json");
                 addin.GetType().GetField("configFilePath", BindingFlags.Public | BindingFlags.Static).SetValue(null, config);
             }
 
-            // The message loop: the first tick runs the command or opens the dialog; later ticks
+            // The message loop: the first tick runs the command; later ticks
             // end the loop once no form is open any more. A Revit error dialog becomes a line here.
             var context = new ApplicationContext();
             var timer = new Timer { Interval = 250 };
@@ -70,18 +72,21 @@ namespace RevitHost
                 started = true;
                 // Stopped meanwhile: a modal dialog runs its own loop, in which this timer would tick.
                 timer.Stop();
-                if (mode == "import")
+                if (mode == "search")
                 {
-                    XElement command = addIns.First(a => (string)a.Element("FullClassName") == "VERTEX_REVIT_Addin.UpdateSymbolFromFile");
-                    RunCommand((IExternalCommand)CreateAddIn(manifest, command), uiapp);
-                    context.ExitThread();
+                    // The ribbon button's command, by the class name OnStartup gives its PushButtonData.
+                    RunCommand((IExternalCommand)addin.GetType().Assembly.CreateInstance("VERTEX_REVIT_Addin.UpdateSymbolFromDB"), uiapp);
+                    timer.Start();
                     return;
                 }
-                // What the ribbon button's command and the BatchGenerate command call.
-                string method = mode == "search" ? "ShowSearchForm" : "ShowBatchGenerateForm";
-                Console.WriteLine("Calling App." + method + "()");
-                addin.GetType().GetMethod(method).Invoke(addin, null);
-                timer.Start();
+                string className = mode == "import" ? "VERTEX_REVIT_Addin.UpdateSymbolFromFile" : "VERTEX_REVIT_Addin.BatchGenerate";
+                XElement command = addIns.First(a => (string)a.Element("FullClassName") == className);
+                RunCommand((IExternalCommand)CreateAddIn(manifest, command), uiapp);
+                // The import command's dialog is modal and has closed; the batch dialog goes on.
+                if (mode == "import")
+                    context.ExitThread();
+                else
+                    timer.Start();
             };
             timer.Start();
             Application.Run(context);

@@ -72,21 +72,13 @@ namespace RevitHost
                 started = true;
                 // Stopped meanwhile: a modal dialog runs its own loop, in which this timer would tick.
                 timer.Stop();
-                if (mode == "search")
-                {
-                    // The ribbon button's command, by the class name OnStartup gives its PushButtonData.
-                    RunCommand((IExternalCommand)addin.GetType().Assembly.CreateInstance("VERTEX_REVIT_Addin.UpdateSymbolFromDB"), uiapp);
-                    timer.Start();
-                    return;
-                }
-                string className = mode == "import" ? "VERTEX_REVIT_Addin.UpdateSymbolFromFile" : "VERTEX_REVIT_Addin.BatchGenerate";
-                XElement command = addIns.First(a => (string)a.Element("FullClassName") == className);
-                RunCommand((IExternalCommand)CreateAddIn(manifest, command), uiapp);
-                // The import command's dialog is modal and has closed; the batch dialog goes on.
-                if (mode == "import")
-                    context.ExitThread();
-                else
-                    timer.Start();
+                string className = mode == "search" ? "VERTEX_REVIT_Addin.UpdateSymbolFromDB"
+                    : mode == "batch" ? "VERTEX_REVIT_Addin.BatchGenerate" : "VERTEX_REVIT_Addin.UpdateSymbolFromFile";
+                // The search button's command is not in the manifest: OnStartup gives its class name
+                // to the button's PushButtonData, so it is created from the add-in's assembly.
+                XElement command = addIns.FirstOrDefault(a => (string)a.Element("FullClassName") == className);
+                RunCommand((IExternalCommand)(command == null ? addin.GetType().Assembly.CreateInstance(className) : CreateAddIn(manifest, command)), uiapp);
+                timer.Start();
             };
             timer.Start();
             Application.Run(context);

@@ -44,6 +44,14 @@ public class AddinTests
         Assert.Equal(600 / 304.8, pump.LookupParameter("Height").AsDouble(), 9);
         Assert.Equal("Sample Pumps", pump.LookupParameter("Manufacturer").AsString());
         Assert.Empty(session.UIApp.ActiveUIDocument.PlacementRequests);
+
+        // An unnamed type whose name property has no value, and that has no shape, is logged and left out.
+        DatabaseIfc shapeless = new DatabaseIfc();
+        shapeless.ReadJSON(JObject.Parse(@"{""data"": [ { ""type"": ""IfcRelDeclares"", ""id"": 1, ""RelatingContext"": { ""type"": ""IfcProjectLibrary"", ""id"": 2 }, ""RelatedDefinitions"": [ { ""type"": ""IfcPumpType"", ""id"": 3,
+            ""HasPropertySets"": [ { ""type"": ""IfcPropertySet"", ""id"": 4, ""HasProperties"": [ { ""type"": ""IfcPropertySingleValue"", ""id"": 5, ""Name"": ""5462"" } ] } ] } ] } ] }"));
+        Assert.Equal(Result.Cancelled, UpdateSymbolFromFile.LoadTypeProductsIntoDocument(shapeless, session.UIApp, ref message, true, Path.GetTempPath()));
+        Assert.Equal("5260\r\n", DALSALIO.draviRix.mLog);
+        Assert.Single(session.All<FamilySymbol>());
     }
 
     [Fact]
@@ -130,6 +138,13 @@ public class AddinTests
         Assert.Contains(session.All<WallType>(), x => x.Name == "Sample Wall 200");
         Assert.Contains(session.All<FamilySymbol>(), x => x.Name == "Sample Pump");
         Assert.Empty(Directory.GetFiles(Path.Combine(Path.GetTempPath(), "VERTEX")));
+
+        // A page address that cannot be read is reported with its cause.
+        using (MessageBoxes boxes = new MessageBoxes())
+        {
+            Forms.OnUiThread(() => new BatchGenerateForm(new velvaRixConfig() { appURL = "nowhere" }).Dispose());
+            Assert.EndsWith(Assert.Throws<UriFormatException>(() => new Uri("nowhere")).Message, boxes.Texts.Single());
+        }
     }
 
     [Fact]

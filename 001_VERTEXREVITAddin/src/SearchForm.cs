@@ -81,7 +81,7 @@ internal class SearchForm : Form
 			MessageBox.Show($"未正常加载velvaRix搜索引擎：\n" +
 							$"1.确认已安装velvaRix Connect:\n" +
 							$"2.确认操作系统已安装WebView2:https://go.microsoft.com/fwlink/p/?LinkId=2124703\n" +
-							$"3.检查配置文件：", navUrl);
+							$"3.检查配置文件：{navUrl}\n{e.Message}");
 		}
 	}
 

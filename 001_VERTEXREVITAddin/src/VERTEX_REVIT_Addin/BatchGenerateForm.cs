@@ -93,9 +93,9 @@ namespace VERTEX_REVIT_Addin
                 StartBatchAsync(this.config, batch_id);
 
             }
-            catch (Exception) // Report Any Errors Encountered
+            catch (Exception ex) // Report Any Errors Encountered
             {
-                System.Windows.Forms.MessageBox.Show(string.Format("COULD NOT GENERATE COMPONENTS\r\nCONTACT YOUR REVIT ADMIN\r\n{0}", new object[0]), url);
+                System.Windows.Forms.MessageBox.Show(string.Format("COULD NOT GENERATE COMPONENTS\r\nCONTACT YOUR REVIT ADMIN\r\n{0}", ex.Message), url);
             }
         }
 

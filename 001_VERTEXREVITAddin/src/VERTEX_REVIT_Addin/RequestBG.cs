@@ -16,8 +16,8 @@ namespace VERTEX_REVIT_Addin
         // Whether the request was cancelled
         public bool isCancelled()
         {
-            // Exchanging the field with its own value acts as an atomic read.
-            return Convert.ToBoolean(Interlocked.Exchange(ref _cancelled, _cancelled));
+            // Comparing with 0 and writing back 0 only when it is 0 acts as an atomic read.
+            return Convert.ToBoolean(Interlocked.CompareExchange(ref _cancelled, 0, 0));
         }
 
         internal void SignalCancelled()

@@ -266,7 +266,8 @@ namespace VERTEX_REVIT_Addin
 
         /// <summary>
         /// Builds a family document for a non-layered type from its representation maps and returns
-        /// the planned file path. The category defaults to mechanical equipment.
+        /// the planned file path, or null when it has no maps. The category defaults to mechanical
+        /// equipment.
         /// </summary>
         public static string GenerateRFA(IfcTypeProduct typeProduct, Autodesk.Revit.ApplicationServices.Application app, ref string message, string targetFolder)
         {
@@ -335,9 +336,12 @@ namespace VERTEX_REVIT_Addin
             // Only air terminals are face based; all other types are generated as instance
             // families.
             IfcRepresentation.RevitFamilyType fType = airTerminalType == null ? IfcRepresentation.RevitFamilyType.Instance : IfcRepresentation.RevitFamilyType.FaceBased;
-            // An empty map list is only logged, so maps[0] below will throw for that type.
+            // An empty map list is logged and no family is made for that type.
             if (maps.Count == 0)
+            {
                 logError(StringLookup.LookupString(5260));
+                return null;
+            }
             string symbolName = p.PrimaryName;
             string templateName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), StringLookup.LookupString(6448), StringLookup.LookupString(5289));
             string familyName = IfcTypeProduct.genFileName(targetFolder, symbolName + StringLookup.LookupString(5303));
@@ -440,6 +444,8 @@ namespace VERTEX_REVIT_Addin
                 {
                     string familyName = new SymbolNameInfo(typeProduct).PrimaryName;
                     string rfaFile = GenerateRFA(typeProduct, app.Application, ref message, System.IO.Path.GetTempPath());
+                    if (rfaFile == null)
+                        continue;
                     FamilySymbol symbol = null;
                     Transaction transaction = new Transaction(document, "update family");
                     FailureHandlingOptions failOp = transaction.GetFailureHandlingOptions();
@@ -534,7 +540,7 @@ namespace VERTEX_REVIT_Addin
         /// <summary>
         /// Builds the display name from the type's Name. When Name is null or empty, it falls back
         /// to two properties joined by a separator, using a default for each property that is
-        /// missing. SecondaryName is always built from its two properties.
+        /// missing or has no value. SecondaryName is always built from its two properties.
         /// </summary>
         internal class SymbolNameInfo
         {
@@ -549,8 +555,8 @@ namespace VERTEX_REVIT_Addin
                 IfcPropertySingleValue secondarySecond = typeProduct.FindProperty(StringLookup.LookupString(5503)) as IfcPropertySingleValue;
                 PrimaryName = typeProduct.Name;
                 if (string.IsNullOrEmpty(PrimaryName))
-                    PrimaryName = (primaryFirst == null ? StringLookup.LookupString(5513) : primaryFirst.NominalValue.Value.ToString()) + StringLookup.LookupString(5522) + (primarySecond == null ? StringLookup.LookupString(5520) : primarySecond.NominalValue.Value.ToString());
-                SecondaryName = (secondaryFirst == null ? StringLookup.LookupString(5541) : secondaryFirst.NominalValue.Value.ToString()) + StringLookup.LookupString(5522) + (secondarySecond == null ? StringLookup.LookupString(5549) : secondarySecond.NominalValue.Value.ToString());
+                    PrimaryName = (primaryFirst?.NominalValue == null ? StringLookup.LookupString(5513) : primaryFirst.NominalValue.Value.ToString()) + StringLookup.LookupString(5522) + (primarySecond?.NominalValue == null ? StringLookup.LookupString(5520) : primarySecond.NominalValue.Value.ToString());
+                SecondaryName = (secondaryFirst?.NominalValue == null ? StringLookup.LookupString(5541) : secondaryFirst.NominalValue.Value.ToString()) + StringLookup.LookupString(5522) + (secondarySecond?.NominalValue == null ? StringLookup.LookupString(5549) : secondarySecond.NominalValue.Value.ToString());
             }
         }
     }

@@ -72,7 +72,7 @@ namespace VERTEX_REVIT_Addin
 						progressBar.Value = fileCount;
 
 						// 更新进度条
-						progressLabel.Text = $"Converted {fileCount} model(s)";
+						progressLabel.Text = $"Converted {_files.Count() - fileCount} model(s)";
 						// Forces a repaint because the Revit thread is busy and no message pump
 						// runs between files.
 						handlerForm.Update();
@@ -119,8 +119,8 @@ namespace VERTEX_REVIT_Addin
 
 		public bool isCancelled()
 		{
-			// Exchanging the value with itself acts as an atomic read of the flag.
-			return Convert.ToBoolean(Interlocked.Exchange(ref _CancelLoadingToken, _CancelLoadingToken));
+			// Comparing with 0 and writing back 0 only when it is 0 acts as an atomic read of the flag.
+			return Convert.ToBoolean(Interlocked.CompareExchange(ref _CancelLoadingToken, 0, 0));
 		}
 
 		/// <summary>

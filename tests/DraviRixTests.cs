@@ -52,6 +52,7 @@ public class DraviRixTests
             Assert.Equal("Mechanical Equipment", famDoc.OwnerFamily.FamilyCategory.Name);
             ElementId motor = setFamilyCategory(famDoc, BuiltInCategory.OST_PipeAccessory, "Motor");
             Assert.Equal("Pipe Accessories", famDoc.OwnerFamily.FamilyCategory.Name);
+            Assert.Equal(motor, setFamilyCategory(famDoc, BuiltInCategory.OST_PipeAccessory, "Motor"));
             Assert.Equal(motor, createOrFindSubCategory(famDoc, "Motor"));
             Assert.NotEqual(motor, createOrFindSubCategory(famDoc, "Casing"));
             Assert.True(famDoc.OwnerFamily.FamilyCategory.SubCategories.Contains("Casing"));

@@ -77,31 +77,35 @@ public class FamilyBuildingTests
     [Fact]
     public void RaisedCircleGetsElevationAndDiameterLabels()
     {
-        DatabaseIfc db = Read(@"{""data"": [ { ""type"": ""IfcPumpType"", ""id"": 1, ""Name"": ""P"", ""HasPropertySets"": [ { ""type"": ""IfcPropertySet"", ""id"": 2, ""Name"": ""S"", ""HasProperties"": [
-                { ""type"": ""IfcPropertySingleValue"", ""id"": 3, ""Name"": ""Elevation"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } },
-                { ""type"": ""IfcPropertySingleValue"", ""id"": 4, ""Name"": ""Diameter"", ""EFcode"": ""D"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } } ] } ],
-              ""RepresentationMaps"": [ { ""type"": ""IfcRepresentationMap"", ""id"": 5, ""MappedRepresentation"": { ""type"": ""IfcShapeRepresentation"", ""id"": 6, ""Items"": [
-                { ""type"": ""IfcExtrudedAreaSolid"", ""id"": 7, ""Depth"": 2.0, ""ExtrudedDirection"": { ""type"": ""IfcDirection"", ""id"": 8, ""DirectionRatios"": [ 0, 0, 1 ] },
-                  ""SweptArea"": { ""type"": ""IfcCircleProfileDef"", ""id"": 9, ""Radius"": 0.5, ""DiameterEFcode"": ""D"" },
-                  ""Position"": { ""type"": ""IfcAxis2Placement3D"", ""id"": 10, ""Location"": { ""type"": ""IfcCartesianPoint"", ""id"": 11, ""Coordinates"": [ 0, 0, 1 ] } } } ] } } ] },
-            { ""type"": ""IfcRelAssociatesConstraint"", ""id"": 12, ""RelatedObjects"": [ { ""href"": 1 } ], ""RelatingConstraint"": { ""type"": ""IfcMetric"", ""id"": 13, ""Name"": ""Z"", ""ReferencePath"":
-              { ""type"": ""IfcReference"", ""id"": 14, ""AttributeIdentifier"": ""RepresentationMaps"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 15, ""AttributeIdentifier"": ""MappedRepresentation"",
-              ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 16, ""AttributeIdentifier"": ""Items"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 17, ""AttributeIdentifier"": ""Position"",
-              ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 18, ""AttributeIdentifier"": ""Location"", ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 19, ""AttributeIdentifier"": ""Coordinates"", ""ListPositions"": [ 3 ] } } } } } } } },
-            { ""type"": ""IfcResourceConstraintRelationship"", ""id"": 20, ""RelatingConstraint"": { ""href"": 13 }, ""RelatedResourceObjects"": [ { ""href"": 3 } ] } ] }");
-        IfcTypeProduct pump = (IfcTypeProduct)db[1];
-        Session session = new Session();
-        Document famDoc = session.App.NewFamilyDocument("Generic Model.rft");
-        List<string> linked = new List<string>();
-        Session.InTransaction(famDoc, () =>
+        // Either way up, with a depth of 2, the location at z = 1 is one end of the solid.
+        foreach (string up in new[] { "1", "-1" })
         {
-            pump.initFamilyDoc(famDoc);
-            pump.generateTypeParameters(famDoc, "P", true);
-            pump.RepresentationMaps.Single().setFamily(pump, Transform.Identity, new BaseClassIfc.RevitGenerateFamilyOptions(famDoc, IfcRepresentation.RevitFamilyType.Instance, "") { mLinkedParameters = linked });
-        });
+            DatabaseIfc db = Read(@"{""data"": [ { ""type"": ""IfcPumpType"", ""id"": 1, ""Name"": ""P"", ""HasPropertySets"": [ { ""type"": ""IfcPropertySet"", ""id"": 2, ""Name"": ""S"", ""HasProperties"": [
+                    { ""type"": ""IfcPropertySingleValue"", ""id"": 3, ""Name"": ""Elevation"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } },
+                    { ""type"": ""IfcPropertySingleValue"", ""id"": 4, ""Name"": ""Diameter"", ""EFcode"": ""D"", ""NominalValue"": { ""type"": ""IfcLengthMeasure"", ""value"": 1.0 } } ] } ],
+                  ""RepresentationMaps"": [ { ""type"": ""IfcRepresentationMap"", ""id"": 5, ""MappedRepresentation"": { ""type"": ""IfcShapeRepresentation"", ""id"": 6, ""Items"": [
+                    { ""type"": ""IfcExtrudedAreaSolid"", ""id"": 7, ""Depth"": 2.0, ""ExtrudedDirection"": { ""type"": ""IfcDirection"", ""id"": 8, ""DirectionRatios"": [ 0, 0, " + up + @" ] },
+                      ""SweptArea"": { ""type"": ""IfcCircleProfileDef"", ""id"": 9, ""Radius"": 0.5, ""DiameterEFcode"": ""D"" },
+                      ""Position"": { ""type"": ""IfcAxis2Placement3D"", ""id"": 10, ""Location"": { ""type"": ""IfcCartesianPoint"", ""id"": 11, ""Coordinates"": [ 0, 0, 1 ] } } } ] } } ] },
+                { ""type"": ""IfcRelAssociatesConstraint"", ""id"": 12, ""RelatedObjects"": [ { ""href"": 1 } ], ""RelatingConstraint"": { ""type"": ""IfcMetric"", ""id"": 13, ""Name"": ""Z"", ""ReferencePath"":
+                  { ""type"": ""IfcReference"", ""id"": 14, ""AttributeIdentifier"": ""RepresentationMaps"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 15, ""AttributeIdentifier"": ""MappedRepresentation"",
+                  ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 16, ""AttributeIdentifier"": ""Items"", ""ListPositions"": [ 1 ], ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 17, ""AttributeIdentifier"": ""Position"",
+                  ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 18, ""AttributeIdentifier"": ""Location"", ""InnerReference"": { ""type"": ""IfcReference"", ""id"": 19, ""AttributeIdentifier"": ""Coordinates"", ""ListPositions"": [ 3 ] } } } } } } } },
+                { ""type"": ""IfcResourceConstraintRelationship"", ""id"": 20, ""RelatingConstraint"": { ""href"": 13 }, ""RelatedResourceObjects"": [ { ""href"": 3 } ] } ] }");
+            IfcTypeProduct pump = (IfcTypeProduct)db[1];
+            Session session = new Session();
+            Document famDoc = session.App.NewFamilyDocument("Generic Model.rft");
+            List<string> linked = new List<string>();
+            Session.InTransaction(famDoc, () =>
+            {
+                pump.initFamilyDoc(famDoc);
+                pump.generateTypeParameters(famDoc, "P", true);
+                pump.RepresentationMaps.Single().setFamily(pump, Transform.Identity, new BaseClassIfc.RevitGenerateFamilyOptions(famDoc, IfcRepresentation.RevitFamilyType.Instance, "") { mLinkedParameters = linked });
+            });
 
-        Assert.Equal(new[] { "Elevation" }, linked);
-        Assert.Equal(new[] { "Diameter", "Elevation" }, session.All<Dimension>(famDoc).Where(x => x.FamilyLabel != null).Select(x => x.FamilyLabel.Definition.Name).OrderBy(x => x));
+            Assert.Equal(new[] { "Elevation" }, linked);
+            Assert.Equal(new[] { "Diameter", "Elevation" }, session.All<Dimension>(famDoc).Where(x => x.FamilyLabel != null).Select(x => x.FamilyLabel.Definition.Name).OrderBy(x => x));
+        }
     }
 
     [Fact]

@@ -49,6 +49,22 @@ public class IfcReadingTests
         Assert.All(json, line => Assert.Contains(line, step));
         Assert.Contains("IfcWallType Sample Wall 200 layers[Brick:100,Insulation:50,Block:50] props[]", json);
         Assert.Contains("IfcPumpType Sample Pump layers[] props[Width=400,Height=600,Length=300,Manufacturer=Sample Pumps] solid[400x600x300 X=Width Y=Height Depth=Length by Height]", json);
+
+        // An IFC XML depth reads alike where the decimal separator is a comma.
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            xml.LoadXml(@"<IfcExtrudedAreaSolid Depth=""1.5""/>");
+            IfcExtrudedAreaSolid solid = new IfcExtrudedAreaSolid();
+            solid.ParseXml(xml.DocumentElement);
+            Assert.Equal(1.5, solid.Depth);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -80,9 +80,8 @@ namespace DALSALIO
             // Remember the user's shared parameter file so it can be restored after the definition
             // is written into a throwaway file.
             string fileName = doc.Application.SharedParametersFilename;
-            // GetTempFileName creates an empty file; the ".txt" suffix gives a second, separate
-            // path that is created empty here and is the one Revit opens.
-            string tempFile = System.IO.Path.GetTempFileName() + ".txt";
+            // A new ".txt" path in the temp folder, created empty here, is the one Revit opens.
+            string tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
             using (System.IO.File.Create(tempFile)) { }
 
             // Revit only creates external definitions inside the current shared parameter file, so
@@ -168,7 +167,7 @@ namespace DALSALIO
             // Same temporary shared parameter file swap as in the overload above: the definition
             // is written to a throwaway file and the user's file is restored before binding.
             string fileName = doc.Application.SharedParametersFilename;
-            string tempFile = System.IO.Path.GetTempFileName() + ".txt";
+            string tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
             using (System.IO.File.Create(tempFile)) { }
 
             doc.Application.SharedParametersFilename = tempFile;
@@ -276,13 +275,13 @@ namespace DALSALIO
                 cate = famDoc.Settings.Categories.NewSubcategory(famDoc.OwnerFamily.FamilyCategory, us);
                 return cate.Id;
             }
-            // Categories.get_Item throws for unknown names; that is swallowed so a missing
-            // subcategory is created below.
+            // The subcategory is looked up under the family category; a lookup that throws is
+            // swallowed so a missing subcategory is created below.
             if (!string.IsNullOrEmpty(subCat))
             {
                 try
                 {
-                    cate = famDoc.Settings.Categories.get_Item(subCat);
+                    cate = famDoc.OwnerFamily.FamilyCategory.SubCategories.get_Item(subCat);
                 }
                 catch (Exception)
                 {

@@ -234,7 +234,7 @@ namespace ZenviNia.Ifc
                   {
                      // When reversed, the dimension is measured to the top plane, references[1],
                      // instead of the base. Offsets within tolerance get no dimension.
-                     double offset = origin.Z + (isReversed ? Math.Abs(zAxis.Z) : 0);
+                     double offset = origin.Z + (isReversed ? Math.Abs(direction.Z) : 0);
                      if (Math.Abs(offset) > mDatabase.Tolerance)
                      {
                         famDoc.Regenerate();
@@ -254,7 +254,7 @@ namespace ZenviNia.Ifc
                   fp = position.Location.FamilyParameterX(famDoc, od, linkedParameters);
                   if (fp != null)
                   {
-                     double offset = origin.X + (isReversed ? Math.Abs(zAxis.X) : 0);
+                     double offset = origin.X + (isReversed ? Math.Abs(direction.X) : 0);
                      if (Math.Abs(offset) > mDatabase.Tolerance)
                      {
                         famDoc.Regenerate();
@@ -274,7 +274,7 @@ namespace ZenviNia.Ifc
                   fp = position.Location.FamilyParameterY(famDoc, od, linkedParameters);
                   if (fp != null)
                   {
-                     double offset = origin.Y + (isReversed ? Math.Abs(zAxis.Y) : 0);
+                     double offset = origin.Y + (isReversed ? Math.Abs(direction.Y) : 0);
                      if (Math.Abs(offset) > mDatabase.Tolerance)
                      {
                         famDoc.Regenerate();
@@ -609,13 +609,13 @@ namespace ZenviNia.Ifc
                ExtrudedDirection = mDatabase.ParseXml<IfcDirection>(xn as System.Xml.XmlElement);
          }
          if (xml.HasAttribute("Depth"))
-            mDepth =double.Parse( xml.Attributes["Depth"].Value);
+            mDepth =double.Parse( xml.Attributes["Depth"].Value, System.Globalization.CultureInfo.InvariantCulture);
       }
       internal override void SetXML(System.Xml.XmlElement xml, BaseClassIfc host, Dictionary<int, System.Xml.XmlElement> processed)
       {
          base.SetXML(xml, host, processed);
          xml.AppendChild(ExtrudedDirection.GetXML(xml.OwnerDocument, "ExtrudedDirection", this, processed));
-         xml.SetAttribute("Depth", mDepth.ToString());
+         xml.SetAttribute("Depth", mDepth.ToString(System.Globalization.CultureInfo.InvariantCulture));
       }
       internal override void parseEFCode(Newtonsoft.Json.Linq.JObject obj)
       {

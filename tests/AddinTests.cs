@@ -161,7 +161,7 @@ public class AddinTests
             app.ShowSearchForm();
             app.ShowBatchGenerateForm();
             Form search = (Form)typeof(App).GetField("AppForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
-            Form batch = (Form)typeof(App).GetField("UpdateReferenceForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
+            Form batch = (Form)typeof(App).GetField("BatchForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
             app.ShowSearchForm();
             Assert.Same(search, typeof(App).GetField("AppForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app));
             foreach (Control control in search.Controls)
@@ -230,14 +230,14 @@ public class AddinTests
         using (Listener server = new Listener(request => request.StartsWith("/mycloud/public/getActivities/zenrono") ? "[\"a\",\"b\"]" : request.StartsWith("/mycloud/public/getAppFuncs/zenrono") ? "null" : null))
         {
             RemoteListLoader.ServerAddress = server.Address;
-            Assert.Equal(new[] { "a", "b" }, await RemoteListLoader.FetchDefaultAsync());
-            Assert.Null(await RemoteListLoader.FetchFilteredAsync());
+            Assert.Equal(new[] { "a", "b" }, await RemoteListLoader.FetchActivitiesAsync());
+            Assert.Null(await RemoteListLoader.FetchAppFunctionsAsync());
             Assert.Equal("/mycloud/public/getAppFuncs/zenrono?area=", server.Requests.Last());
-            await RemoteListLoader.FetchFilteredAsync("hvac");
+            await RemoteListLoader.FetchAppFunctionsAsync("hvac");
             Assert.Equal("/mycloud/public/getAppFuncs/zenrono?area=hvac", server.Requests.Last());
             server.Requests.Clear();
             RemoteListLoader.ServerAddress = server.Address + "/missing";
-            await Assert.ThrowsAsync<HttpRequestException>(() => RemoteListLoader.FetchDefaultAsync());
+            await Assert.ThrowsAsync<HttpRequestException>(() => RemoteListLoader.FetchActivitiesAsync());
         }
     }
 }

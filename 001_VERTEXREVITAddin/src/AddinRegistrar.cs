@@ -29,22 +29,19 @@ internal class AddinRegistrar {
     /// Each value goes under both the AllVersionsLoaded and SupportedVersionsLoaded keys, once with
     /// the FeatureUsage suffix and once with Debug.
     /// </summary>
-    public static void RegisterForVersion(string assemblyName, int min) {
+    public static void RegisterForVersion(string assemblyName, int versionCode) {
         string rootRegistryPath = @"Software\Autodesk\Revit";
-        string regKeyPath = assemblyName + @"\FeatureUsage";
-        AddinRegistrar.WriteRegistryValue(rootRegistryPath, regKeyPath, min);
-        AddinRegistrar.WriteRegistryValue(@"Software\Autodesk\Revit", assemblyName + @"\FeatureUsage", min);
-        AddinRegistrar.WriteRegistryValue(rootRegistryPath, assemblyName + @"\Debug", min);
-        AddinRegistrar.WriteRegistryValue(@"Software\Autodesk\Revit", assemblyName + @"\Debug", min);
+        AddinRegistrar.WriteRegistryValue(rootRegistryPath, assemblyName + @"\FeatureUsage", versionCode);
+        AddinRegistrar.WriteRegistryValue(rootRegistryPath, assemblyName + @"\Debug", versionCode);
     }
     /// <summary>
     /// Any registry failure, such as missing rights, is swallowed, so registration never throws and
     /// never reports whether it wrote anything.
     /// </summary>
-    private static void WriteRegistryValue(string rootPath, string localPath, int size) {
+    private static void WriteRegistryValue(string rootPath, string valueName, int versionCode) {
         try {
-            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\AllVersionsLoaded", localPath, size);
-            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\SupportedVersionsLoaded", localPath, size);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\AllVersionsLoaded", valueName, versionCode);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\" + rootPath + @"\SupportedVersionsLoaded", valueName, versionCode);
         } catch (Exception) {
         }
     }
@@ -53,26 +50,23 @@ internal class AddinRegistrar {
     /// none parses.
     /// </summary>
     public static int FindHighestInstalledVersion() {
-        string registryKey = @"InstallationPath";
-        var revitRegistryHives = new[] { @"Software\Autodesk\Revit", @"Software\Wow6432Node\Autodesk\Revit", @"Software\Autodesk\RevitLT", @"Software\Wow6432Node\Autodesk\RevitLT" };
+        string valueName = @"InstallationPath";
+        var revitRegistryKeys = new[] { @"Software\Autodesk\Revit", @"Software\Wow6432Node\Autodesk\Revit", @"Software\Autodesk\RevitLT", @"Software\Wow6432Node\Autodesk\RevitLT" };
         var max = 0;
-        for (int i = 0; i < revitRegistryHives.Length; i++) {
-            var mk = revitRegistryHives[i];
-            var s = Convert.ToString(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + mk, registryKey, "Unknown"));
-            var string_WorkingValue = s;
-            if (string_WorkingValue == null) continue;
-            {
-                // Only the part before the first dot is kept. For example, "2024.1" gives 2024. A
-                // dot at position 0 leaves the string whole, so the parse then fails and the entry
-                // is skipped.
-                var locDot = string_WorkingValue.IndexOf('.');
-                if (locDot > 0) string_WorkingValue = string_WorkingValue.Substring(0, locDot);
-                int intValue = 0;
-                // Non-numeric values, including the "Unknown" default, are skipped rather than
-                // counted as 0.
-                if (!int.TryParse(string_WorkingValue, out intValue)) continue;
-                max = Math.Max(max, intValue);
-            }
+        for (int i = 0; i < revitRegistryKeys.Length; i++) {
+            var keyPath = revitRegistryKeys[i];
+            var version = Convert.ToString(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + keyPath, valueName, "Unknown"));
+            if (version == null) continue;
+            // Only the part before the first dot is kept. For example, "2024.1" gives 2024. A
+            // dot at position 0 leaves the string whole, so the parse then fails and the entry
+            // is skipped.
+            var locDot = version.IndexOf('.');
+            if (locDot > 0) version = version.Substring(0, locDot);
+            int intValue = 0;
+            // Non-numeric values, including the "Unknown" default, are skipped rather than
+            // counted as 0.
+            if (!int.TryParse(version, out intValue)) continue;
+            max = Math.Max(max, intValue);
         }
         return max;
     }

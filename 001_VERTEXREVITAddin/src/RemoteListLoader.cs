@@ -14,7 +14,7 @@ static class RemoteListLoader
     internal static string ServerAddress = @"https://developapi.garvalio.com";
 
     // 获取 activity 列表
-    static async public Task<List<string>> FetchDefaultAsync()
+    static async public Task<List<string>> FetchActivitiesAsync()
     {
         var httpClient = new HttpClient();
         // ConfigureAwait(false) lets the rest run off the caller's context, so a caller blocking
@@ -31,7 +31,7 @@ static class RemoteListLoader
     }
 
     //获取自动展示功能点的列表
-    static async public Task<List<string>> FetchFilteredAsync(string area = null)
+    static async public Task<List<string>> FetchAppFunctionsAsync(string area = null)
     {
         var httpClient = new HttpClient();
 

@@ -32,7 +32,7 @@ internal class SearchForm : Form
 	/// <param name="config"></param>
 	public SearchForm(velvaRixConfig config)
 	{
-		// Form1 初始化
+		// SearchForm 初始化
 		InitializeComponent();
 
 		// 请求相关初始化
@@ -93,7 +93,7 @@ internal class SearchForm : Form
 	public async void DownloadFilesAsync(velvaRixConfig config, Guid _requestID)
 	{
 		// URL Path 百分编码
-		string param = string.Empty;
+		string jsonResultUrl = string.Empty;
 
 		// 支持端口传入
 		UriBuilder builder = new UriBuilder();
@@ -106,7 +106,7 @@ internal class SearchForm : Form
 		// The query is replaced by the bare request ID appended to an empty collection, so the
 		// result URL is the path followed by "?" and the GUID alone.
 		builder.Query = param_return + _requestID.ToString();
-		param = builder.Uri.ToString();
+		jsonResultUrl = builder.Uri.ToString();
 
 		// Uses the field ID rather than the parameter; both hold the same value because the
 		// constructor passes its own field, and the path is still the result path set above.
@@ -156,10 +156,10 @@ internal class SearchForm : Form
 						// 一次smat解析完成。
 						// 1. 保存为Stream数据
 						// 2. 轮询队列（共计需要生成几个）、当前已完成几个
-						var resContent_return = await client.GetAsync(param);
-						if (resContent_return.StatusCode == HttpStatusCode.OK)
+						var res_return = await client.GetAsync(jsonResultUrl);
+						if (res_return.StatusCode == HttpStatusCode.OK)
 						{
-							using (var resContent = resContent_return.Content)
+							using (var resContent = res_return.Content)
 							{
 								var jsonString = await resContent.ReadAsStringAsync();
 								if (!string.IsNullOrEmpty(jsonString))
@@ -167,10 +167,10 @@ internal class SearchForm : Form
 									try
 									{
 										// 写入文件
-										using (var sr = new StreamWriter(Path.Combine(tempFolder, "VERTEX_JSON_TEMP" + DateTime.UtcNow.ToString("yyyy_MM_dd_hh_mm_ss_ffff") + ".json")))
+										using (var sw = new StreamWriter(Path.Combine(tempFolder, "VERTEX_JSON_TEMP" + DateTime.UtcNow.ToString("yyyy_MM_dd_hh_mm_ss_ffff") + ".json")))
 										{
-											var _jobject = Newtonsoft.Json.Linq.JObject.Parse(jsonString);
-											sr.Write(Newtonsoft.Json.JsonConvert.SerializeObject(_jobject, new Newtonsoft.Json.JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented }));
+											var jobject = Newtonsoft.Json.Linq.JObject.Parse(jsonString);
+											sw.Write(Newtonsoft.Json.JsonConvert.SerializeObject(jobject, new Newtonsoft.Json.JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented }));
 										}
 
 										// Counting happens only after the JSON parsed and was
@@ -204,7 +204,7 @@ internal class SearchForm : Form
 		}
 		catch (Exception e)
 		{
-			MessageBox.Show(e.Message + Environment.NewLine + e.InnerException?.Message + Environment.NewLine + param);
+			MessageBox.Show(e.Message + Environment.NewLine + e.InnerException?.Message + Environment.NewLine + jsonResultUrl);
 			if (handler != null) handler.Request.MarkCancelled();
 		}
 		// Cleared after any exit so the form close handler no longer marks a request cancelled
@@ -238,9 +238,9 @@ internal class SearchForm : Form
 
 	private void SetForm(bool state)
 	{
-		foreach (var c in this.Controls)
+		foreach (Control c in this.Controls)
 		{
-			((Control)c).Enabled = state;
+			c.Enabled = state;
 		}
 	}
 
@@ -269,7 +269,7 @@ internal class SearchForm : Form
 		base.OnFormClosed(e);
 	}
 
-	void Form1_KeyDown(object sender, KeyEventArgs e)
+	void SearchForm_KeyDown(object sender, KeyEventArgs e)
 	{
 		label1.Text = $"You Pressed: {e.KeyValue}";
 	}
@@ -331,7 +331,7 @@ internal class SearchForm : Form
 		this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
 		this.Name = "SearchForm";
 		this.Text = "velvaRix Search";
-		this.KeyDown += new KeyEventHandler(this.Form1_KeyDown);
+		this.KeyDown += new KeyEventHandler(this.SearchForm_KeyDown);
 		this.ResumeLayout(false);
 	}
 

@@ -20,7 +20,7 @@ namespace VERTEX_REVIT_Addin
     class BatchGenerateForm : Form
     {
         // ExternalEvent Handler
-        private RequestHandlerBG request_bg;
+        private RequestHandlerBG handlerBG;
         private ExternalEvent eventBG;
         // Addin config data
         private velvaRixConfig config;
@@ -41,8 +41,8 @@ namespace VERTEX_REVIT_Addin
         {
             InitializeComponents();
 
-            request_bg = new RequestHandlerBG(this);
-            eventBG = ExternalEvent.Create(request_bg);
+            handlerBG = new RequestHandlerBG(this);
+            eventBG = ExternalEvent.Create(handlerBG);
             // This one id goes to both the web page and the API polling, which ties the two sides
             // to the same batch.
             batch_id = Guid.NewGuid();
@@ -59,13 +59,12 @@ namespace VERTEX_REVIT_Addin
                 // Parsing an empty query gives a writable collection whose ToString URL-encodes
                 // the values.
                 var query = HttpUtility.ParseQueryString(uri.Query);
-                int apiPortNum = 0;
+                int appPortNum = 0;
                 // If appPort is not numeric, the builder keeps its default port, which means the
                 // scheme's default.
-                bool parse_isSuccess = int.TryParse(this.config.appPort, out apiPortNum);
-                if (parse_isSuccess)
+                if (int.TryParse(this.config.appPort, out appPortNum))
                 {
-                    uri.Port = apiPortNum;
+                    uri.Port = appPortNum;
                 }
                 uri.Host = new Uri(this.config.appURL).Host;
                 uri.Path = this.config.appPathBatchGenerate;
@@ -105,8 +104,7 @@ namespace VERTEX_REVIT_Addin
         {
             UriBuilder uri = new UriBuilder();
             int apiPortNum = 0;
-            bool parse_isSuccess = int.TryParse(config.apiPort, out apiPortNum);
-            if (parse_isSuccess)
+            if (int.TryParse(config.apiPort, out apiPortNum))
             {
                 uri.Port = apiPortNum;
             }
@@ -129,7 +127,7 @@ namespace VERTEX_REVIT_Addin
 
                     // The loop stops when the form closes, when an error signals cancel, or after
                     // Make. Cancelling after Make has no effect here.
-                    while (!request_bg.Request.isCancelled())
+                    while (!handlerBG.Request.isCancelled())
                     {
                         if (total_count == 0)
                         {
@@ -181,13 +179,13 @@ namespace VERTEX_REVIT_Addin
                                                 // distinct, for example
                                                 // VertexGeneratedData_20240101_120000.json and then
                                                 // ..._120001.json.
-                                                using (StreamWriter outputFile = new StreamWriter(@System.IO.Path.Combine(folderTemp, @"VertexGeneratedData_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss") + ".json")))
+                                                using (StreamWriter outputFile = new StreamWriter(System.IO.Path.Combine(folderTemp, @"VertexGeneratedData_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss") + ".json")))
                                                 {
-                                                    var serializer = new JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented };
+                                                    var serializerSettings = new JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented };
                                                     // Parsing and re-serializing rejects a body that is
                                                     // not a JSON object. In that case the count is not
                                                     // advanced, so another item is fetched in its place.
-                                                    outputFile.Write(JsonConvert.SerializeObject(Newtonsoft.Json.Linq.JObject.Parse(resp), serializer));
+                                                    outputFile.Write(JsonConvert.SerializeObject(Newtonsoft.Json.Linq.JObject.Parse(resp), serializerSettings));
                                                 }
 
                                                 // Report Back To Host that Item Received
@@ -222,24 +220,24 @@ namespace VERTEX_REVIT_Addin
             {
                 // The null-conditional guards exceptions that have no inner exception.
                 MessageBox.Show(ex.Message + Environment.NewLine + ex.InnerException?.Message + Environment.NewLine + urlData);
-                // request_bg can already be null if the loop finished earlier.
-                if (this.request_bg != null)
+                // handlerBG can already be null if the loop finished earlier.
+                if (this.handlerBG != null)
                 {
-                    request_bg.Request.SignalCancelled();
+                    handlerBG.Request.SignalCancelled();
                 }
             }
             // Null marks polling as finished, so OnFormClosed no longer signals cancel.
-            this.request_bg = null;
+            this.handlerBG = null;
         } // end Async
 
         // Call External Executor Events
-        private void Make(string json)
+        private void Make(string folder)
         {
             // The folder path, not JSON, is passed through the request slot. The handler reads it
             // as a directory.
-            RequestBG request = request_bg.Request;
+            RequestBG request = handlerBG.Request;
             // Revit Specific Tasks
-            request.Make(json);
+            request.Make(folder);
             // Raise only queues the handler. Revit runs it later in a valid API context.
             eventBG.Raise();
             // Lock the dialogue while the host app works
@@ -269,9 +267,9 @@ namespace VERTEX_REVIT_Addin
         /// </summary>
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
-            if (this.request_bg != null)
+            if (this.handlerBG != null)
             {
-                request_bg.Request.SignalCancelled();
+                handlerBG.Request.SignalCancelled();
             }
             // After disposal, the handler can no longer be raised.
             eventBG.Dispose();
@@ -311,7 +309,7 @@ namespace VERTEX_REVIT_Addin
             // 
             // webBrowser
             // 
-            this.webBrowser.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            this.webBrowser.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.webBrowser.Location = new System.Drawing.Point(0, 0);
             this.webBrowser.MinimumSize = new System.Drawing.Size(20, 20);
             this.webBrowser.Name = "webBrowser";
@@ -323,13 +321,13 @@ namespace VERTEX_REVIT_Addin
             this.lblMessage.BackColor = System.Drawing.SystemColors.Control;
             this.lblMessage.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.lblMessage.ForeColor = System.Drawing.Color.Blue;
-            this.lblMessage.Anchor = (AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+            this.lblMessage.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.lblMessage.Location = new System.Drawing.Point(230, 533);
             this.lblMessage.Name = "lblMessage";
             this.lblMessage.Size = new System.Drawing.Size(432, 21);
             this.lblMessage.TabIndex = 4;
             // progress Bar
-            this.progressBar.Anchor = (AnchorStyles)(AnchorStyles.Bottom | AnchorStyles.Left);
+            this.progressBar.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             this.progressBar.Location = new System.Drawing.Point(0, 529);
             this.progressBar.Name = "progressBar";
             this.progressBar.Size = new System.Drawing.Size(231, 20);

@@ -30,10 +30,9 @@ namespace VERTEX_REVIT_Addin
         // Get json string object
         public String Take()
         {
-            string request = "";
             // Atomically returns the stored string and leaves an empty one, so each Make is
             // consumed once.
-            return Interlocked.Exchange(ref _request, request);
+            return Interlocked.Exchange(ref _request, "");
         }
 
         // Create Json String Object

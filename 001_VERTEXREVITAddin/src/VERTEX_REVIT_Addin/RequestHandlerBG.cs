@@ -53,18 +53,17 @@ namespace VERTEX_REVIT_Addin
             {
                 // Empty when the event is raised without a Make. In that case it goes straight to
                 // the finally block.
-                string message_text = Json;
-                if (!string.IsNullOrEmpty(message_text))
+                string folderTemp = Json;
+                if (!string.IsNullOrEmpty(folderTemp))
                 {
                     // Load Form Components
                     ProgressBar progressBar = (ProgressBar)_form.Controls.Find("progressBar", true).FirstOrDefault();
                     Label lblMessage = (Label)_form.Controls.Find("lblMessage", true).FirstOrDefault();
                     
                     // Get List of Files
-                    string folderTemp = message_text;
                     string[] files = Directory.GetFiles(folderTemp);
                     // Starts at the file count and counts down to 0 as files are imported.
-                    int resp_count = files.Count();
+                    int files_left = files.Count();
 
                     // Loop Through Files
                     foreach (string json_file in files)
@@ -86,10 +85,10 @@ namespace VERTEX_REVIT_Addin
                         File.Delete(json_file);
 
                         // Update The Progress Bar
-                        resp_count -= 1;
+                        files_left -= 1;
                         // This value must stay within the Maximum set from the API's total count.
-                        progressBar.Value = resp_count;
-                        lblMessage.Text = string.Format("GENERATING {0} ELEMENTS", resp_count);
+                        progressBar.Value = files_left;
+                        lblMessage.Text = string.Format("GENERATING {0} ELEMENTS", files_left);
                         // Update repaints now, because the Revit thread is busy until the loop
                         // ends.
                         _form.Update();

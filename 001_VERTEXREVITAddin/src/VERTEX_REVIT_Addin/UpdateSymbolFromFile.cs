@@ -27,11 +27,11 @@ namespace VERTEX_REVIT_Addin
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             const string filetypes = "IFC Files (*.ifc)|*.ifc";
-                System.Windows.Forms.OpenFileDialog openFileDialog1 = new System.Windows.Forms.OpenFileDialog() { CheckFileExists = true };
-                openFileDialog1.Filter = filetypes;
-                if (openFileDialog1.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog() { CheckFileExists = true };
+                openFileDialog.Filter = filetypes;
+                if (openFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     return Result.Cancelled;
-                return LoadTypeProductsIntoDocument(new DatabaseIfc(openFileDialog1.FileName), commandData.Application, ref message, true,  System.IO.Path.GetTempPath());
+                return LoadTypeProductsIntoDocument(new DatabaseIfc(openFileDialog.FileName), commandData.Application, ref message, true,  System.IO.Path.GetTempPath());
         }
 
 
@@ -93,22 +93,22 @@ namespace VERTEX_REVIT_Addin
                             Floor floor = document.GetElement(ei) as Floor;
                             if (floor == null)
                                 continue;
-                            List<ParameterSnapshot> revitData = new List<ParameterSnapshot>();
+                            List<ParameterSnapshot> snapshots = new List<ParameterSnapshot>();
                             foreach (RevitDB.Parameter p1 in floor.Parameters)
                             {
                                 // Parameters with no storage hold no value to carry over.
                                 if (p1.StorageType == StorageType.None)
                                     continue;
-                                ParameterSnapshot t1 = ParameterSnapshot.TryCreate(p1);
-                                if (t1 != null)
-                                    revitData.Add(t1);
+                                ParameterSnapshot snapshot = ParameterSnapshot.TryCreate(p1);
+                                if (snapshot != null)
+                                    snapshots.Add(snapshot);
                             }
 
                             try
                             {
                                 floor.FloorType = f1;
-                                foreach (ParameterSnapshot t1 in revitData)
-                                    t1.ApplyToElement(floor);
+                                foreach (ParameterSnapshot snapshot in snapshots)
+                                    snapshot.ApplyToElement(floor);
                             }
                             catch (Exception)
                             {
@@ -157,21 +157,21 @@ namespace VERTEX_REVIT_Addin
                             Wall wall = document.GetElement(ei) as Wall;
                             if (wall == null)
                                 continue;
-                            List<ParameterSnapshot> revitData = new List<ParameterSnapshot>();
+                            List<ParameterSnapshot> snapshots = new List<ParameterSnapshot>();
                             foreach (RevitDB.Parameter p1 in wall.Parameters)
                             {
                                 if (p1.StorageType == StorageType.None)
                                     continue;
-                                ParameterSnapshot t1 = ParameterSnapshot.TryCreate(p1);
-                                if (t1 != null)
-                                    revitData.Add(t1);
+                                ParameterSnapshot snapshot = ParameterSnapshot.TryCreate(p1);
+                                if (snapshot != null)
+                                    snapshots.Add(snapshot);
                             }
 
                             try
                             {
                                 wall.WallType = w1;
-                                foreach (ParameterSnapshot t1 in revitData)
-                                    t1.ApplyToElement(wall);
+                                foreach (ParameterSnapshot snapshot in snapshots)
+                                    snapshot.ApplyToElement(wall);
                             }
                             catch (Exception)
                             {
@@ -294,7 +294,7 @@ namespace VERTEX_REVIT_Addin
             // Scales file units to feet; with ScaleSI at 0.001 one file unit becomes about 0.00328
             // feet.
             Rhino.Geometry.Transform t = Rhino.Geometry.Transform.Scale(Point3d.Origin, typeProduct.Database.ScaleSI / IfcUnitAssignment.FeetToMetre);
-            SymbolNameInfo p = new SymbolNameInfo(typeProduct);
+            SymbolNameInfo nameInfo = new SymbolNameInfo(typeProduct);
             if (airTerminalType != null || lightFixtureType != null)
             {
                 templateFile = StringLookup.LookupString(5139);
@@ -342,7 +342,7 @@ namespace VERTEX_REVIT_Addin
                 logError(StringLookup.LookupString(5260));
                 return null;
             }
-            string symbolName = p.PrimaryName;
+            string symbolName = nameInfo.PrimaryName;
             string templateName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), StringLookup.LookupString(6448), StringLookup.LookupString(5289));
             string familyName = IfcTypeProduct.genFileName(targetFolder, symbolName + StringLookup.LookupString(5303));
             Document document = app.NewFamilyDocument(System.IO.Path.Combine(templateName, templateFile));
@@ -355,11 +355,11 @@ namespace VERTEX_REVIT_Addin
             transaction.SetFailureHandlingOptions(failOp);
 
             BaseClassIfc.RevitGenerateFamilyOptions options = new BaseClassIfc.RevitGenerateFamilyOptions(document, fType, templateName);
-            BaseClassIfc.RevitFamilyDocument documentFamily = new BaseClassIfc.RevitFamilyDocument(options, transaction, familyName, p.PrimaryName, typeProduct);
+            BaseClassIfc.RevitFamilyDocument documentFamily = new BaseClassIfc.RevitFamilyDocument(options, transaction, familyName, nameInfo.PrimaryName, typeProduct);
             if (document != null)
             {
                 typeProduct.initFamilyDoc(document);
-                typeProduct.generateTypeParameters(document, p.PrimaryName, true);
+                typeProduct.generateTypeParameters(document, nameInfo.PrimaryName, true);
                 setFamilyCategory(document, bic, categoryName);
                 foreach (IfcRepresentationMap map in maps)
                     map.setFamily(typeProduct, t, options);
@@ -475,14 +475,14 @@ namespace VERTEX_REVIT_Addin
                                     FamilyInstance instance = element as FamilyInstance;
                                     if (instance == null)
                                         continue;
-                                    List<ParameterSnapshot> revitData = new List<ParameterSnapshot>();
+                                    List<ParameterSnapshot> snapshots = new List<ParameterSnapshot>();
                                     foreach (RevitDB.Parameter p1 in element.Parameters)
                                     {
                                         if (p1.StorageType == StorageType.None)
                                             continue;
-                                        ParameterSnapshot t1 = ParameterSnapshot.TryCreate(p1);
-                                        if (t1 != null)
-                                            revitData.Add(t1);
+                                        ParameterSnapshot snapshot = ParameterSnapshot.TryCreate(p1);
+                                        if (snapshot != null)
+                                            snapshots.Add(snapshot);
                                     }
                                     try
                                     {
@@ -491,8 +491,8 @@ namespace VERTEX_REVIT_Addin
                                         // reset instance values. Any exception for one element is
                                         // logged and the loop goes on with the rest.
                                         instance.Symbol = symbol;
-                                        foreach (ParameterSnapshot t1 in revitData)
-                                            t1.ApplyToElement(element);
+                                        foreach (ParameterSnapshot snapshot in snapshots)
+                                            snapshot.ApplyToElement(element);
                                     }
                                     catch (Exception)
                                     {

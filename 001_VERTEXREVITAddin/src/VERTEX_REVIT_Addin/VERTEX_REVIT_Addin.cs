@@ -45,21 +45,21 @@ namespace VERTEX_REVIT_Addin
 					var progressLabel = handlerForm.Controls.Find("label1", true).FirstOrDefault() as Label;
 
 					//SEGMENTED IFCfolder Importer
-					var _files = Directory.GetFiles(folder);
-					var fileCount = _files.Count();
+					var files = Directory.GetFiles(folder);
+					var fileCount = files.Count();
 
 
-					foreach (var file in _files)
+					foreach (var file in files)
 					{
 						using (StreamReader sr = new StreamReader(file))
 						{
 							string s = sr.ReadToEnd();
-							DatabaseIfc modelJson = new DatabaseIfc();
-							modelJson.ReadJSON(Newtonsoft.Json.Linq.JObject.Parse(s));
-							string s1 = "";
+							DatabaseIfc database = new DatabaseIfc();
+							database.ReadJSON(Newtonsoft.Json.Linq.JObject.Parse(s));
+							string errorMessage = "";
 							// Each file is a separate IFC database; type products are loaded one
 							// file at a time inside this single external event call.
-							UpdateSymbolFromFile.LoadTypeProductsIntoDocument(modelJson, uiapp, ref s1, true, Path.GetTempPath());
+							UpdateSymbolFromFile.LoadTypeProductsIntoDocument(database, uiapp, ref errorMessage, true, Path.GetTempPath());
 
 						}
 
@@ -72,7 +72,7 @@ namespace VERTEX_REVIT_Addin
 						progressBar.Value = fileCount;
 
 						// 更新进度条
-						progressLabel.Text = $"Converted {_files.Count() - fileCount} model(s)";
+						progressLabel.Text = $"Converted {files.Count() - fileCount} model(s)";
 						// Forces a repaint because the Revit thread is busy and no message pump
 						// runs between files.
 						handlerForm.Update();
@@ -102,10 +102,9 @@ namespace VERTEX_REVIT_Addin
 		/// <returns></returns>
 		public string Take()
 		{
-			string request = "";
 			// Swaps in an empty string so each payload is consumed once; a second raise finds
 			// nothing to import.
-			return Interlocked.Exchange(ref _requestId, request);
+			return Interlocked.Exchange(ref _requestId, "");
 		}
 
 		/// <summary>
@@ -114,7 +113,7 @@ namespace VERTEX_REVIT_Addin
 		/// <param name="json"></param>
 		public void Make(string json)
 		{
-			Interlocked.Exchange(ref _requestId, (json));
+			Interlocked.Exchange(ref _requestId, json);
 		}
 
 		public bool isCancelled()
@@ -151,7 +150,7 @@ namespace VERTEX_REVIT_Addin
 		internal static App Instance;
 
 		private SearchForm AppForm;
-		private BatchGenerateForm UpdateReferenceForm;
+		private BatchGenerateForm BatchForm;
 
 
 		public static JsonSerializerSettings jsonSerializerSettings;
@@ -198,7 +197,7 @@ namespace VERTEX_REVIT_Addin
 		public Result OnStartup(UIControlledApplication application)
 		{
 			AppForm = null;
-			UpdateReferenceForm = null;
+			BatchForm = null;
 			Instance = this;
 
 			AddinRegistrar.RegisterForLatestVersion("ADDIN_PLACEHOLDER");
@@ -221,11 +220,11 @@ namespace VERTEX_REVIT_Addin
 			// 判断选项卡存在
 			Autodesk.Windows.RibbonControl ribbon = Autodesk.Windows.ComponentManager.Ribbon;
 			Autodesk.Windows.RibbonTab tabToExtend = null;
-			foreach (Autodesk.Windows.RibbonTab item_Rtp in ribbon.Tabs)
+			foreach (Autodesk.Windows.RibbonTab tab in ribbon.Tabs)
 			{
-				if (string.Compare(item_Rtp.Id, tabName, true) == 0)
+				if (string.Compare(tab.Id, tabName, true) == 0)
 				{
-					tabToExtend = item_Rtp;
+					tabToExtend = tab;
 					MessageBox.Show($"Tab found! {tabName}");
 					break;
 				}
@@ -261,10 +260,10 @@ namespace VERTEX_REVIT_Addin
 
 
 			// 图标
-			IntPtr hBitmap = wellaRo.Properties.Resources.AddinIcon32.GetHbitmap();
-			IntPtr hBitmap1 = wellaRo.Properties.Resources.AddinIcon16.GetHbitmap();
-			pushButtonData.LargeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-			pushButtonData.Image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap1, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			IntPtr hBitmap32 = wellaRo.Properties.Resources.AddinIcon32.GetHbitmap();
+			IntPtr hBitmap16 = wellaRo.Properties.Resources.AddinIcon16.GetHbitmap();
+			pushButtonData.LargeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap32, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			pushButtonData.Image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap16, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 
 			// 按钮提示
 			pushButtonData.ToolTip = "Add/Manage third-party BIM 360 sources like Grasshopper, PlanGrid, and others!";
@@ -285,10 +284,10 @@ namespace VERTEX_REVIT_Addin
 			{
 				if (AppForm.Visible) AppForm.Close();
 			}
-			if (UpdateReferenceForm != null)
+			if (BatchForm != null)
 			{
-				if (UpdateReferenceForm.Visible)
-					UpdateReferenceForm.Close();
+				if (BatchForm.Visible)
+					BatchForm.Close();
 			}
 			return Result.Succeeded;
 		}
@@ -313,11 +312,10 @@ namespace VERTEX_REVIT_Addin
 		/// </summary>
 		public void ShowBatchGenerateForm()
 		{
-			var uiList = "";
-			if (UpdateReferenceForm == null || UpdateReferenceForm.IsDisposed)
+			if (BatchForm == null || BatchForm.IsDisposed)
 			{
-				UpdateReferenceForm = new BatchGenerateForm(Config, uiList);
-				UpdateReferenceForm.Show();
+				BatchForm = new BatchGenerateForm(Config, "");
+				BatchForm.Show();
 			}
 		}
 

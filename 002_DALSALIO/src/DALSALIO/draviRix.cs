@@ -8,9 +8,8 @@ using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB.Structure;
-using RaVectox = Rhino.Geometry.Vector3d;
-using RaTransform = Rhino.Geometry.Transform;
-using RaPointd = Rhino.Geometry.Point3d;
+using Vector3d = Rhino.Geometry.Vector3d;
+using Point3d = Rhino.Geometry.Point3d;
 using ZenviNia.Ifc;
 namespace DALSALIO
 {
@@ -36,10 +35,10 @@ namespace DALSALIO
         /// </summary>
         public static void setStatus(string msg)
         {
-            Process[] st = Process.GetProcessesByName("Revit");
-            if (st.Length > 0)
+            Process[] revitProcesses = Process.GetProcessesByName("Revit");
+            if (revitProcesses.Length > 0)
             {
-                IntPtr hwndStatus = FindWindowEx(st[0].MainWindowHandle, IntPtr.Zero, "msctls_statusbar32", "");
+                IntPtr hwndStatus = FindWindowEx(revitProcesses[0].MainWindowHandle, IntPtr.Zero, "msctls_statusbar32", "");
                 if (hwndStatus != IntPtr.Zero)
                     SetWindowText(hwndStatus, msg);
             }
@@ -70,8 +69,8 @@ namespace DALSALIO
         /// </summary>
         public static void RawCreateProjectParameter(Document doc, string name, Autodesk.Revit.DB.ParameterType type, bool visible, Autodesk.Revit.DB.CategorySet cats, Autodesk.Revit.DB.BuiltInParameterGroup group, bool inst)
         {
-            Element parami = (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation)).FirstElement();
-            Parameter param = GetParameter(parami, name);
+            Element projectInfo = (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_ProjectInformation)).FirstElement();
+            Parameter param = GetParameter(projectInfo, name);
             if (param != null)
                 return;
             // Project Information is always added to the caller's set, so the existence check
@@ -91,7 +90,7 @@ namespace DALSALIO
             var defFile = doc.Application.OpenSharedParameterFile();
             DefinitionGroup defGroup = defFile.Groups.get_Item(tempDefinitionGroupName);
             if (defGroup == null)
-                defGroup = doc.Application.OpenSharedParameterFile().Groups.Create("TemporaryDefintionGroup");
+                defGroup = doc.Application.OpenSharedParameterFile().Groups.Create(tempDefinitionGroupName);
             if (defGroup.Definitions.get_Item(name) == null)
             {
                 ExternalDefinitionCreationOptions opt = new ExternalDefinitionCreationOptions(name, type);
@@ -175,7 +174,7 @@ namespace DALSALIO
             DefinitionFile defFile = doc.Application.OpenSharedParameterFile();
             DefinitionGroup defGroup = defFile.Groups.get_Item(tempDefinitionGroupName);
             if (defGroup == null)
-                defGroup = doc.Application.OpenSharedParameterFile().Groups.Create("TemporaryDefinitionGroup");
+                defGroup = doc.Application.OpenSharedParameterFile().Groups.Create(tempDefinitionGroupName);
             if (defGroup.Definitions.get_Item(name) == null)
             {
                 ExternalDefinitionCreationOptions opt = new ExternalDefinitionCreationOptions(name, type);
@@ -224,16 +223,16 @@ namespace DALSALIO
             ParameterValueProvider param = new ParameterValueProvider(new ElementId((int)BuiltInParameter.IFC_GUID));
             FilterStringRuleEvaluator filter = new FilterStringEquals();
             var fRule = new FilterStringRule(param, filter, ParserIfc.EncodeGuid(id), true);
-            var paramFilter = new ElementParameterFilter((FilterRule)fRule);
+            var paramFilter = new ElementParameterFilter(fRule);
 
 
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             collector.WherePasses(paramFilter);
 
             var elements = from element in collector select element;
-            var wallList = elements.ToList();
-            if (wallList.Count > 0)
-                return wallList[0];
+            var elementList = elements.ToList();
+            if (elementList.Count > 0)
+                return elementList[0];
             return null;
         }
         /// <summary>
@@ -245,9 +244,9 @@ namespace DALSALIO
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             collector.WherePasses(new ElementClassFilter(targetType));
             var elements = from element in collector where element.Name.Equals(targetName) select element;
-            var wallList = elements.ToList();
-            if (wallList.Count > 0)
-                return wallList[0];
+            var elementList = elements.ToList();
+            if (elementList.Count > 0)
+                return elementList[0];
             return null;
         }
         /// <summary>
@@ -256,24 +255,24 @@ namespace DALSALIO
         /// </summary>
         public static ElementId setFamilyCategory(Document famDoc, BuiltInCategory cat, string subCat)
         {
-            Autodesk.Revit.DB.Category cate = null;
+            Autodesk.Revit.DB.Category subCategory = null;
             try
             {
                 famDoc.OwnerFamily.FamilyCategory = famDoc.Settings.Categories.get_Item(cat);
             }
             catch (Exception)
             {
-                string us = subCat;
+                string subCategoryName = subCat;
                 if (string.IsNullOrEmpty(subCat))
                 {
                     // Derives a name from the enum: drops the four-character prefix and one
                     // trailing "s", so OST_Walls gives "Wall".
-                    us = cat.ToString().Substring(4);
-                    if (us.EndsWith("s"))
-                        us = us.Substring(0, us.Length - 1);
+                    subCategoryName = cat.ToString().Substring(4);
+                    if (subCategoryName.EndsWith("s"))
+                        subCategoryName = subCategoryName.Substring(0, subCategoryName.Length - 1);
                 }
-                cate = famDoc.Settings.Categories.NewSubcategory(famDoc.OwnerFamily.FamilyCategory, us);
-                return cate.Id;
+                subCategory = famDoc.Settings.Categories.NewSubcategory(famDoc.OwnerFamily.FamilyCategory, subCategoryName);
+                return subCategory.Id;
             }
             // The subcategory is looked up under the family category; a lookup that throws is
             // swallowed so a missing subcategory is created below.
@@ -281,7 +280,7 @@ namespace DALSALIO
             {
                 try
                 {
-                    cate = famDoc.OwnerFamily.FamilyCategory.SubCategories.get_Item(subCat);
+                    subCategory = famDoc.OwnerFamily.FamilyCategory.SubCategories.get_Item(subCat);
                 }
                 catch (Exception)
                 {
@@ -291,12 +290,12 @@ namespace DALSALIO
             // there is no subcategory.
             if (string.IsNullOrEmpty(subCat))
                 return ElementId.InvalidElementId;
-            else if (cate == null)
+            else if (subCategory == null)
             {
-                cate = famDoc.Settings.Categories.NewSubcategory(famDoc.OwnerFamily.FamilyCategory, subCat);
-                return cate.Id;
+                subCategory = famDoc.Settings.Categories.NewSubcategory(famDoc.OwnerFamily.FamilyCategory, subCat);
+                return subCategory.Id;
             }
-            return cate.Id;
+            return subCategory.Id;
         }
         /// <summary>
         /// Returns the first parameter with this name, or null; duplicates after the first are
@@ -318,9 +317,9 @@ namespace DALSALIO
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             collector.WherePasses(new ElementClassFilter(typeof(ReferencePlane)));
             var elements = from element in collector where element.Name.Equals(targetName) select element;
-            var wallList = elements.ToList();
-            if (wallList.Count > 0)
-                return wallList[0] as ReferencePlane;
+            var elementList = elements.ToList();
+            if (elementList.Count > 0)
+                return elementList[0] as ReferencePlane;
             return null;
         }
         /// <summary>
@@ -355,8 +354,8 @@ namespace DALSALIO
                 Autodesk.Revit.DB.Plane plane = referencePlane.GetPlane();
                 Autodesk.Revit.DB.XYZ xyzOrigin = plane.Origin;
                 Autodesk.Revit.DB.XYZ xyzNormal = plane.Normal;
-                Rhino.Geometry.Plane newPlane = new Rhino.Geometry.Plane(new RaPointd(xyzOrigin.X, xyzOrigin.Y, xyzOrigin.Z),
-                    new RaVectox(xyzNormal.X, xyzNormal.Y, xyzNormal.Z));
+                Rhino.Geometry.Plane newPlane = new Rhino.Geometry.Plane(new Point3d(xyzOrigin.X, xyzOrigin.Y, xyzOrigin.Z),
+                    new Vector3d(xyzNormal.X, xyzNormal.Y, xyzNormal.Z));
                 // IsParallelTo returns 1 or -1 for either direction and 0 otherwise, so a flipped
                 // plane normal still matches.
                 if (normal.IsParallelTo(newPlane.Normal, Math.PI / 1800) != 0 && Origin.DistanceTo(newPlane.ClosestPoint(Origin)) < tol)
@@ -371,9 +370,8 @@ namespace DALSALIO
         {
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             collector.OfClass(typeof(Autodesk.Revit.DB.View));
-            foreach (Autodesk.Revit.DB.View element in collector)
+            foreach (Autodesk.Revit.DB.View view in collector)
             {
-                Autodesk.Revit.DB.View view = (Autodesk.Revit.DB.View)element;
                 if (string.Compare(view.Name, targetName, true) == 0)
                     return view;
             }
@@ -385,9 +383,9 @@ namespace DALSALIO
         /// </summary>
         internal static Reference findPlanarFace(Document famDoc, Rhino.Geometry.Point3d point, Rhino.Geometry.Vector3d normal)
         {
-            FilteredElementCollector collector2 = new FilteredElementCollector(famDoc);
-            collector2.WherePasses(new ElementClassFilter(typeof(Autodesk.Revit.DB.Extrusion)));
-            foreach (Autodesk.Revit.DB.Extrusion ex in collector2)
+            FilteredElementCollector collector = new FilteredElementCollector(famDoc);
+            collector.WherePasses(new ElementClassFilter(typeof(Autodesk.Revit.DB.Extrusion)));
+            foreach (Autodesk.Revit.DB.Extrusion ex in collector)
             {
                 // References are only filled in when ComputeReferences is set; pf.Reference needs
                 // them.
@@ -397,13 +395,13 @@ namespace DALSALIO
                 Autodesk.Revit.DB.GeometryElement ge = ex.get_Geometry(opts);
                 if (ge != null)
                 {
-                    foreach (GeometryObject go2 in ge)
+                    foreach (GeometryObject go in ge)
                     {
-                        if (go2 is Autodesk.Revit.DB.Solid)
+                        if (go is Autodesk.Revit.DB.Solid)
                         {
-                            Autodesk.Revit.DB.Solid s = go2 as Autodesk.Revit.DB.Solid;
-                            Autodesk.Revit.DB.FaceArray faces2 = s.Faces;
-                            foreach (Face fa in faces2)
+                            Autodesk.Revit.DB.Solid s = go as Autodesk.Revit.DB.Solid;
+                            Autodesk.Revit.DB.FaceArray faces = s.Faces;
+                            foreach (Face fa in faces)
                             {
                                 Autodesk.Revit.DB.PlanarFace pf = fa as Autodesk.Revit.DB.PlanarFace;
                                 if (pf != null)
@@ -419,7 +417,7 @@ namespace DALSALIO
                                         new Rhino.Geometry.Vector3d(XRevit.X, XRevit.Y, XRevit.Z), new Rhino.Geometry.Vector3d(YRevit.X, YRevit.Y, YRevit.Z));
                                     // Fixed 0.003 distance tolerance in model units and a 1 degree
                                     // angle; either normal direction is accepted.
-                                    if (rhinoPlane.ClosestPoint(point).DistanceTo(point) < 0.003 && rhinoPlane.ZAxis.IsParallelTo(normal, Math.PI / 180 * 1.0) != 0)
+                                    if (rhinoPlane.ClosestPoint(point).DistanceTo(point) < 0.003 && rhinoPlane.ZAxis.IsParallelTo(normal, Math.PI / 180) != 0)
                                     {
                                         double U = 0;
                                         double V = 0;
@@ -451,8 +449,8 @@ namespace DALSALIO
             XYZ origin = pln.Origin;
             XYZ xvec = pln.XVec;
             XYZ yvec = pln.YVec;
-            return new Rhino.Geometry.Plane(new RaPointd(origin.X, origin.Y, origin.Z),
-            new RaVectox(xvec.X, xvec.Y, xvec.Z), new RaVectox(yvec.X, yvec.Y, yvec.Z));
+            return new Rhino.Geometry.Plane(new Point3d(origin.X, origin.Y, origin.Z),
+            new Vector3d(xvec.X, xvec.Y, xvec.Z), new Vector3d(yvec.X, yvec.Y, yvec.Z));
         }
         /// <summary>
         /// Only the face origin is tested against the plane, together with parallel normals; no
@@ -472,8 +470,8 @@ namespace DALSALIO
                             continue;
                         Autodesk.Revit.DB.XYZ normalRevit = pf.FaceNormal;
                         Autodesk.Revit.DB.XYZ origin = pf.Origin;
-                        var normal = new RaVectox(normalRevit.X, normalRevit.Y, normalRevit.Z);
-                        var pointOnFace = new RaPointd(origin.X, origin.Y, origin.Z);
+                        var normal = new Vector3d(normalRevit.X, normalRevit.Y, normalRevit.Z);
+                        var pointOnFace = new Point3d(origin.X, origin.Y, origin.Z);
                         if (plane.ClosestPoint(pointOnFace).DistanceTo(pointOnFace) < tol && plane.Normal.IsParallelTo(normal, angTol) != 0)
                             return pf;
                     }
@@ -544,19 +542,19 @@ namespace DALSALIO
                     var cfirst = ca.get_Item(0);
                     var first = StartPoint(cfirst);
                     var firstEnd = EndPoint(cfirst);
-                    Rhino.Geometry.Point3d planeOrigin = new RaPointd(first.X, first.Y, first.Z);
+                    Rhino.Geometry.Point3d planeOrigin = new Point3d(first.X, first.Y, first.Z);
                     // The plane spans the first curve's direction and the direction from its start
                     // to the second curve's end, so the first two curves must not be collinear.
-                    RaVectox planeAxis1 = new RaVectox(firstEnd.X - first.X, firstEnd.Y - first.Y, firstEnd.Z - first.Z);
-                    RaVectox planeAxis2 = RaVectox.Unset;
+                    Vector3d planeAxis1 = new Vector3d(firstEnd.X - first.X, firstEnd.Y - first.Y, firstEnd.Z - first.Z);
+                    Vector3d planeAxis2 = Vector3d.Unset;
                     if (ca.Size > 1)
                     {
                         var second = ca.get_Item(1);
                         var secondEnd = EndPoint(second);
-                        planeAxis2 = new RaVectox(secondEnd.X - first.X, secondEnd.Y - first.Y, secondEnd.Z - first.Z);
+                        planeAxis2 = new Vector3d(secondEnd.X - first.X, secondEnd.Y - first.Y, secondEnd.Z - first.Z);
                     }
                     else
-                        planeAxis2 = RaVectox.CrossProduct(Math.Abs(planeAxis1.Z) < 0.00001 ? RaVectox.ZAxis : RaVectox.XAxis, planeAxis1);
+                        planeAxis2 = Vector3d.CrossProduct(Math.Abs(planeAxis1.Z) < 0.00001 ? Vector3d.ZAxis : Vector3d.XAxis, planeAxis1);
                     plane = new Rhino.Geometry.Plane(planeOrigin, planeAxis1, planeAxis2);
                 }
                 SketchPlane planeRevit = CreateSketchPlane(doc, plane);
@@ -584,16 +582,16 @@ namespace DALSALIO
                     // The normalized midpoint gives a third point; for an arc it is off the chord,
                     // so the plane is the arc's plane.
                     var mid = curve.Evaluate(0.5, true);
-                    Rhino.Geometry.Point3d planeOrigin = new RaPointd(first.X, first.Y, first.Z);
-                    RaVectox planeAxis1 = new RaVectox(firstEnd.X - first.X, firstEnd.Y - first.Y, firstEnd.Z - first.Z);
-                    RaVectox planeAxis2 = new RaVectox(mid.X - first.X, mid.Y - first.Y, mid.Z - first.Z);
+                    Rhino.Geometry.Point3d planeOrigin = new Point3d(first.X, first.Y, first.Z);
+                    Vector3d planeAxis1 = new Vector3d(firstEnd.X - first.X, firstEnd.Y - first.Y, firstEnd.Z - first.Z);
+                    Vector3d planeAxis2 = new Vector3d(mid.X - first.X, mid.Y - first.Y, mid.Z - first.Z);
                     planeAxis1.Unitize();
                     planeAxis2.Unitize();
                     // A straight line's midpoint is collinear with its ends (within 1 degree), so
                     // a perpendicular is built the same way as for a single curve in an array.
                     if (planeAxis1.IsParallelTo(planeAxis2, Math.PI / 180) != 0)
                     {
-                        planeAxis2 = RaVectox.CrossProduct(Math.Abs(planeAxis1.Z) < 0.00001 ? RaVectox.ZAxis : RaVectox.XAxis, planeAxis1);
+                        planeAxis2 = Vector3d.CrossProduct(Math.Abs(planeAxis1.Z) < 0.00001 ? Vector3d.ZAxis : Vector3d.XAxis, planeAxis1);
                     }
                     plane = new Rhino.Geometry.Plane(planeOrigin, planeAxis1, planeAxis2);
                 }
@@ -609,15 +607,14 @@ namespace DALSALIO
         /// </summary>
         internal static Arc ConvertArc(Autodesk.Revit.ApplicationServices.Application app, Rhino.Geometry.Arc arc)
         {
-            RaVectox xaxis = arc.Plane.XAxis;
-            RaVectox yaxis = arc.Plane.YAxis;
+            Vector3d xaxis = arc.Plane.XAxis;
+            Vector3d yaxis = arc.Plane.YAxis;
             Rhino.Geometry.Point3d pc = arc.Plane.Origin;
             XYZ center = new XYZ(pc.X, pc.Y, pc.Z);
             XYZ rxaxis = new XYZ(xaxis.X, xaxis.Y, xaxis.Z);
             XYZ ryaxis = new XYZ(yaxis.X, yaxis.Y, yaxis.Z);
             Autodesk.Revit.DB.Plane plane = new Autodesk.Revit.DB.Plane(rxaxis, ryaxis, center);
-            var newArc = Autodesk.Revit.DB.Arc.Create(plane, arc.Radius, arc.AngleDomain.Min, arc.AngleDomain.Max);
-            return newArc;
+            return Autodesk.Revit.DB.Arc.Create(plane, arc.Radius, arc.AngleDomain.Min, arc.AngleDomain.Max);
         }
         /// <summary>
         /// Returns null for a null or empty array. CurveLoop.Create needs the curves joined end to
@@ -639,13 +636,13 @@ namespace DALSALIO
         /// </summary>
         public static double calcAngleBetweenVectors(Rhino.Geometry.Vector3d Z, Rhino.Geometry.Vector3d xy1, Rhino.Geometry.Vector3d xy2)
         {
-            RaVectox YAxis = new RaVectox(0, 1, 0);
+            Vector3d YAxis = Vector3d.YAxis;
             Rhino.Geometry.Plane basePlane = new Rhino.Geometry.Plane(Rhino.Geometry.Point3d.Origin, Z, xy1);
             double tol = 0.001;
-            RaVectox localXYadj = xy2;
+            Vector3d localXYadj = xy2;
             // Maps world coordinates into basePlane's frame. xy2 equal to xy1 becomes (0,1,0) and
             // returns 0; -xy1 becomes (0,-1,0) and returns pi.
-            RaTransform trans = Rhino.Geometry.Transform.ChangeBasis(Rhino.Geometry.Plane.WorldXY, basePlane);
+            Rhino.Geometry.Transform trans = Rhino.Geometry.Transform.ChangeBasis(Rhino.Geometry.Plane.WorldXY, basePlane);
             localXYadj.Transform(trans);
             localXYadj.X = 0;
             localXYadj.Unitize();
@@ -684,7 +681,7 @@ namespace DALSALIO
         {
             return CreatePlane(plane.Origin, plane.XAxis, plane.YAxis);
         }
-        internal static Autodesk.Revit.DB.Plane CreatePlane(Rhino.Geometry.Point3d origin, RaVectox x, RaVectox y)
+        internal static Autodesk.Revit.DB.Plane CreatePlane(Rhino.Geometry.Point3d origin, Vector3d x, Vector3d y)
         {
             return new Autodesk.Revit.DB.Plane(new XYZ(x.X, x.Y, x.Z), new XYZ(y.X, y.Y, y.Z), new XYZ(origin.X, origin.Y, origin.Z));
         }
@@ -692,10 +689,10 @@ namespace DALSALIO
         /// The axes are unitized on local copies; Vector3d is a struct, so the caller's vectors are
         /// unchanged.
         /// </summary>
-        internal static SketchPlane CreateSketchPlane(Document doc, Rhino.Geometry.Point3d origin, RaVectox xAxis, RaVectox yAxis)
+        internal static SketchPlane CreateSketchPlane(Document doc, Rhino.Geometry.Point3d origin, Vector3d xAxis, Vector3d yAxis)
         {
-            RaVectox x = xAxis;
-            RaVectox y = yAxis;
+            Vector3d x = xAxis;
+            Vector3d y = yAxis;
             x.Unitize();
             y.Unitize();
             return SketchPlane.Create(doc,
@@ -705,9 +702,9 @@ namespace DALSALIO
         {
             return CreateSketchPlane(doc, pln.Origin, pln.XAxis, pln.YAxis);
         }
-        internal static SketchPlane CreateSketchPlane(Document doc, Rhino.Geometry.Point3d origin, RaVectox zAxis)
+        internal static SketchPlane CreateSketchPlane(Document doc, Rhino.Geometry.Point3d origin, Vector3d zAxis)
         {
-            RaVectox z = zAxis;
+            Vector3d z = zAxis;
             z.Unitize();
             return SketchPlane.Create(doc, new Autodesk.Revit.DB.Plane(new XYZ(z.X, z.Y, z.Z), new XYZ(origin.X, origin.Y, origin.Z)));
         }
@@ -743,13 +740,13 @@ namespace DALSALIO
         {
             try
             {
-                string guesss = Path.GetExtension(path);
+                string extension = Path.GetExtension(path);
                 string fileName = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
-                string fnn = Path.GetDirectoryName(path);
-                if (Directory.Exists(fnn))
+                string folder = Path.GetDirectoryName(path);
+                if (Directory.Exists(folder))
                 {
-                    string filt = Path.GetFileNameWithoutExtension(path) + ".0*" + guesss;
-                    var files = Directory.GetFiles(fnn, filt);
+                    string pattern = Path.GetFileNameWithoutExtension(path) + ".0*" + extension;
+                    var files = Directory.GetFiles(folder, pattern);
                     if (files != null && files.Length > 0)
                     {
                         foreach (var file in files)
@@ -757,13 +754,13 @@ namespace DALSALIO
                         return;
                     }
                 }
-                string nameBackup = fileName + ".001" + guesss;
+                string nameBackup = fileName + ".001" + extension;
                 if (File.Exists(nameBackup))
                     File.Delete(nameBackup);
-                nameBackup = fileName + ".0001" + guesss;
+                nameBackup = fileName + ".0001" + extension;
                 if (File.Exists(nameBackup))
                     File.Delete(nameBackup);
-                nameBackup = fileName + ".01" + guesss;
+                nameBackup = fileName + ".01" + extension;
                 if (File.Exists(nameBackup))
                     File.Delete(nameBackup);
             }

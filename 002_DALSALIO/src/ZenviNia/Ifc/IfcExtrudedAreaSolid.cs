@@ -70,7 +70,7 @@ namespace ZenviNia.Ifc
          if (nZ == 0) //only extrude via Z allowed
             return null;
 
-         Rhino.Geometry.Transform tr3, trRevolveDeviationPlacement = Rhino.Geometry.Transform.Identity;
+         Rhino.Geometry.Transform tr3, trReversedPlacement = Rhino.Geometry.Transform.Identity;
          bool isReversed = (nZ == -1);
          // A negative extrusion is rebuilt as a positive one. The placement is shifted by the
          // original downward vector and Z is flipped, so the solid covers the same span. For
@@ -78,13 +78,13 @@ namespace ZenviNia.Ifc
          // range of -3 to 0.
          if (isReversed)
          {
-            trRevolveDeviationPlacement = Rhino.Geometry.Transform.Translation(direction);
+            trReversedPlacement = Rhino.Geometry.Transform.Translation(direction);
             direction = new Rhino.Geometry.Vector3d(direction.X, direction.Y, -direction.Z);
          }
 
          // Rhino multiplies right to left, so the reversal shift is applied first in local
          // coordinates, then the solid's Position, then the caller's tr.
-         tr3 = tr * PositionTransform * trRevolveDeviationPlacement;
+         tr3 = tr * PositionTransform * trReversedPlacement;
          double tol = mDatabase.Tolerance;
          const double angleTol = 0.0017453292519943296; // 0.1 degrees
 
@@ -93,7 +93,7 @@ namespace ZenviNia.Ifc
          Rhino.Geometry.Point3d pointX = new Rhino.Geometry.Point3d(1, 0, 0);
          Rhino.Geometry.Point3d pointY = new Rhino.Geometry.Point3d(0, 1, 0);
          // Points are transformed rather than vectors so that tr3's translation reaches the
-         // origin. The axes at 79 to 84 are then differences of transformed points.
+         // origin. The axes below are then differences of transformed points.
          origin.Transform(tr3);
          pointX.Transform(tr3);
          pointY.Transform(tr3);
@@ -126,7 +126,7 @@ namespace ZenviNia.Ifc
          string name = "Ext#" + mIndex;
          if (refBase == null)
          {
-            // The free end is the origin. The depth dimension line at 175 starts from
+            // The free end is the origin. The depth dimension line further down starts from
             // refBase.FreeEnd.
             refBase = famDoc.FamilyCreate.NewReferencePlane2(new Autodesk.Revit.DB.XYZ(origin.X + xAxis.X, origin.Y + xAxis.Y, origin.Z + xAxis.Z),
                new Autodesk.Revit.DB.XYZ(origin.X, origin.Y, origin.Z), new Autodesk.Revit.DB.XYZ(origin.X + yAxis.X, origin.Y + yAxis.Y, origin.Z + yAxis.Z), viewFrontback);
@@ -177,7 +177,7 @@ namespace ZenviNia.Ifc
                return ext;
          }
          // Any failure while adding planes, alignments or labels leaves the extrusion in place,
-         // and it is still returned at 447.
+         // and it is still returned at the end.
          try
          {
             Rhino.Geometry.Point3d pointTop = origin + direction;
@@ -190,7 +190,7 @@ namespace ZenviNia.Ifc
             }
             // Regenerating gives the new extrusion the faces that findFace searches.
             famDoc.Regenerate();
-            // The bottom face faces -zAxis at the origin. The top face, found at 167, faces +zAxis
+            // The bottom face faces -zAxis at the origin. The top face, found below, faces +zAxis
             // at pointTop.
             Autodesk.Revit.DB.PlanarFace face = DALSALIO.draviRix.findFace(ext, new Rhino.Geometry.Plane(origin, -zAxis), tol, angleTol);
             Autodesk.Revit.DB.ReferenceArray references = new Autodesk.Revit.DB.ReferenceArray();
@@ -377,7 +377,7 @@ namespace ZenviNia.Ifc
                   if (createdPlanes)
                   {
                      // The labelled width dimension sits at -0.4 height, outside the profile at
-                     // the planes' ends. The equality dimension at 336 sits at 0.3, inside the
+                     // the planes' ends. The equality dimension below sits at 0.3, inside the
                      // profile.
                      line = DALSALIO.draviRix.CreateLine(famDoc.Application, setout.mBotLeft - 0.4 * setout.mYAxis, setout.mBotLeft - 0.4 * setout.mYAxis + setout.mXAxis);
                      famDoc.Regenerate();

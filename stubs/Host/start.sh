@@ -14,7 +14,7 @@ file=$(realpath -e "${2:-$(dirname "$0")/../../samples/library.ifc}")
 cd "$(dirname "$0")/../.."
 
 build=$(dotnet build VERTEX.slnx -nologo -v q 2>&1) || { echo "$build" >&2; exit 1; }
-addin=001_VERTEXREVITAddin/bin/Debug/net48
+addin=VERTEX_REVIT_Addin/bin/Debug/net48
 cp stubs/Service/vertex_config.json "$addin/"
 host=(mono stubs/Host/bin/Debug/net48/RevitHost.exe "$addin/VERTEX_REVIT_Addin.addin" "$mode")
 
